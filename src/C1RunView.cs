@@ -212,8 +212,8 @@ namespace C1.Silverlight.RichTextBox
                     // A group is flushed only when vertical alignment or the text effect changes,
                     // because every fragment in one TextBlock shares a single Effect.
                     if (lastStagedFragment != null &&
-                        lastStagedFragment.VerticalAlignment == VerticalAlignment.Baseline &&
-                        fragment.VerticalAlignment == VerticalAlignment.Baseline &&
+                        lastStagedFragment.VerticalAlignment == C1VerticalAlignment.Baseline &&
+                        fragment.VerticalAlignment == C1VerticalAlignment.Baseline &&
                         lastStagedFragment.TextEffect == fragment.TextEffect)
                     {
                         // if we can append fragment to the end of staged one and texteffect are same, just append it

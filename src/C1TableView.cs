@@ -343,7 +343,7 @@ namespace C1.Silverlight.RichTextBox
 
                     // Skips the remaining columns of a column-spanning cell, so its height is
                     // counted once per row.
-                    for (; cellGrid[r, c] == cell; c++)
+                    for (; cellGrid[r, c + 1] == cell; c++)
                         ;
                 }
 

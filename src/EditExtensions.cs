@@ -171,7 +171,7 @@ namespace C1.Silverlight.RichTextBox
         /// <param name="text">The text.</param>
         /// <param name="styledRun">The styled run.</param>
         /// <returns></returns>
-        public static C1TextRange ReplaceText(C1TextRange range, string text, C1Run styledRun)
+        public static C1TextRange ReplaceText(this C1TextRange range, string text, C1Run styledRun)
         {
             if (!range.IsEmpty)
             {
@@ -284,10 +284,11 @@ namespace C1.Silverlight.RichTextBox
                 }
                 else
                 {
-                    if (position.Element.Parent != null)
+                    if (position.Element.Parent != null && !position.Element.IsValidChild(typeof(C1Run)))
                     {
-                        // The element is split first so the new run sits at a child boundary, not
-                        // inside the element.
+                        // An element that cannot hold the run (an inline UI container) is split
+                        // first so the new run sits at a child boundary beside it; an empty
+                        // paragraph takes the run itself.
                         position = position.Element.Split(position.Offset);
                     }
 

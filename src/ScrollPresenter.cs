@@ -154,9 +154,9 @@ namespace C1.Silverlight.RichTextBox
 
             foreach (UIElement el in Children)
             {
-                // Only wrapped text in Normal view is measured to the available width; otherwise
+                // Only wrapped text in Draft view is measured to the available width; otherwise
                 // lines are never broken.
-                var w = TextWrapping == TextWrapping.Wrap && ViewMode == TextViewMode.Normal
+                var w = TextWrapping == TextWrapping.Wrap && ViewMode == TextViewMode.Draft
                     ? availableSize.Width
                     : double.PositiveInfinity;
                 el.Measure(new Size(w, double.PositiveInfinity));

@@ -20,14 +20,14 @@ namespace C1.Silverlight.RichTextBox.Documents
             var columns = new C1ObservableCollection<C1TableColumn>();
             this.Columns = columns;
             C1TextChangedEventArgs textChangedArgs = null;
+            System.Collections.Generic.List<C1TableColumn> newColumns = null;
             // Snapshots the columns before each change and raises a text change whose undo and
             // redo reset the collection.
             columns.CollectionChanging += (s, e) =>
                 {
                     var oldColumns = columns.ToList();
-                    // Taken in the Changing handler, so this holds the pre-change items, the same
-                    // as oldColumns.
-                    var currentColumns = columns.ToList();
+                    // Filled in the Changed handler, so redo restores the post-change items.
+                    var currentColumns = newColumns = new System.Collections.Generic.List<C1TableColumn>();
                     textChangedArgs = new C1TextChangedEventArgs(this, ColumnsProperty,
                         p => columns.ResetItems(oldColumns),
                         p => columns.ResetItems(currentColumns));
@@ -39,6 +39,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             // is passed.
             columns.CollectionChanged += (s, e) =>
                 {
+                    newColumns.AddRange(columns);
                     this.OnTextChanged(textChangedArgs);
                 };
         }

@@ -1,4 +1,5 @@
 using System.Linq;
+using C1.Silverlight.RichTextBox.Serialization;
 
 namespace C1.Silverlight.RichTextBox.Documents
 {
@@ -312,7 +313,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 						{
 							// Splits upward until an ancestor can hold this block type, or the
 							// root is reached.
-							while (!targetPos.Element.IsRoot && !targetPos.Element.IsValidChild(sourcePos.Element.GetType()))
+							while (!targetPos.Element.IsRoot && !targetPos.Element.IsValidChild(tag.Element.GetType()))
 								targetPos = targetPos.Element.Split(targetPos.Offset);
 							var element = tag.Element.Clone();
 							element.Style = tag.Element.ComputedStyle;

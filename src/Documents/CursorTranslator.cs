@@ -17,7 +17,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             var result = cursor.ToString().ToLower(CultureInfo.InvariantCulture);
             switch (result)
             {
-                case "arrow":     return result;
+                case "arrow":     return "default";
                 case "hand":      return result;
                 case "ibeam":     return "text";
                 case "sizens":    return "n-resize";

@@ -53,8 +53,9 @@ namespace C1.Silverlight.RichTextBox.Documents
         public void EndGroup()
         {
             _grouping--;
-            // Groups are closed only when the outermost EndGroup brings the depth back to zero.
-            if (_grouping == 0 && _undos.Count > 0)
+            // Groups are closed only when the outermost EndGroup brings the depth back to zero, and
+            // only a group that recorded a change takes the selection.
+            if (_grouping == 0 && _groupCreated)
             {
                 // A group opened by a change may end up empty and is dropped so Undo never acts on
                 // nothing.

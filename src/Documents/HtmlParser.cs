@@ -69,6 +69,11 @@ namespace C1.Silverlight.RichTextBox.Documents {
                 scripting = false;
                 break;
 
+              case "style":
+                // An empty style block has no text to take as the sheet.
+                styling = false;
+                break;
+
               case "head":
                 // A closing head tag drops the head content gathered so far. The closing tag
                 // itself is then added.

@@ -44,17 +44,13 @@ namespace C1.Silverlight.RichTextBox.Documents
 
         public HtmlNode Clone()
         {
-            // The memberwise copy shares the attribute collection, so a non-empty one is copied to
-            // keep the clone independent.
+            // The memberwise copy shares the attribute collection, so it is copied to keep the
+            // clone independent.
             HtmlNode node = (HtmlNode)this.MemberwiseClone();
-            if (Attributes.Count > 0)
+            node.Attributes = new NameValueCollection();
+            foreach (string key in Attributes.Keys)
             {
-                // An empty collection stays shared with the original.
-                node.Attributes = new NameValueCollection();
-                foreach (string key in Attributes.Keys)
-                {
-                    node.Attributes[key] = Attributes[key];
-                }
+                node.Attributes[key] = Attributes[key];
             }
             return node;
         }
@@ -253,7 +249,7 @@ namespace C1.Silverlight.RichTextBox.Documents
         private void SetText(string value)
         {
             // The node type comes from the raw text, before trimming or decoding.
-            NodeType = value.Trim().Length > 0 ? XmlNodeType.Text : XmlNodeType.SignificantWhitespace;
+            NodeType = value.Trim().Length > 0 ? XmlNodeType.Text : XmlNodeType.Whitespace;
             if (_trimStart)
             {
                 value = value.TrimStart();

@@ -136,7 +136,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 						{
 							// Only an underline is recorded. Other decorations produce no
 							// TextDecoration entry.
-							if (td.Location == TextDecorationLocation.Underline)
+							if (td.Location == C1TextDecorationLocation.Underline)
 							{
 								this[HtmlStyleAttribute.TextDecoration] = true;
 								break;
@@ -198,7 +198,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 					if (bi != null && bi.UriSource != null &&
 						!string.IsNullOrEmpty(bi.UriSource.ToString()))
 					{
-						this[HtmlStyleAttribute.ListStyleImage] = bi.UriSource.ToString();
+						this[HtmlStyleAttribute.ListStyleImage] = bi.UriSource;
 					}
 				}
 				else if (sp == C1Table.BorderCollapseProperty)
@@ -881,7 +881,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 			case "pica":
 				// 'em' and 'ex' are taken as a fixed 10pt each, not relative to any inherited font
 				// size.
-				value *= 6;
+				value *= 12;
 				break;
 			case "em":
 				value *= 10;

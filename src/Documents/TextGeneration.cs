@@ -1,7 +1,7 @@
 namespace C1.Silverlight.RichTextBox.Documents
 {
 	/// <summary>
-	/// Holds the root element and the case change for text generated from it.
+	/// Holds the root element and the transform that maps positions from this generation to the next.
 	/// </summary>
 	internal class TextGeneration
 	{

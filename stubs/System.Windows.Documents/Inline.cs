@@ -1,0 +1,7 @@
+// Stand-in for Silverlight: the base of inline text elements.
+namespace System.Windows.Documents
+{
+    public abstract class Inline : TextElement
+    {
+    }
+}
