@@ -279,8 +279,9 @@ namespace C1.Silverlight.RichTextBox
                 {
                     line.SpansPresenters = line.CanSpanPresenters;
                     // A line that cannot span presenters and is not first in its area is pushed
-                    // whole into the next area by flowing it again from the area's top.
-                    if (line.Top != presenterTop && !line.CanSpanPresenters)
+                    // whole into the next area by flowing it again from the area's top. Before
+                    // the first area ends, the only known area top is the document's top (0).
+                    if ((presenterTop == 0 ? line.Top : line.RelativeTop) != presenterTop && !line.CanSpanPresenters)
                     {
                         position = line.Start;
                         lineIndex--;

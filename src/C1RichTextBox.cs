@@ -110,15 +110,30 @@ namespace C1.Silverlight.RichTextBox
             }
         }
 
+        /// <summary>
+        /// Gets or sets what the Return key inserts.
+        /// </summary>
         public ReturnMode ReturnMode { get; set; }
+        /// <summary>
+        /// Gets or sets whether copy, cut and paste use plain text or HTML.
+        /// </summary>
         public ClipboardMode ClipboardMode { get; set; }
+        /// <summary>
+        /// Gets or sets when a click on a hyperlink raises RequestNavigate.
+        /// </summary>
         public NavigationMode NavigationMode { get; set; }
 
         /// <summary>
         /// Raised after each change of the document, with the document's arguments.
         /// </summary>
         public event EventHandler<C1TextChangedEventArgs> TextChanged;
+        /// <summary>
+        /// Raised after the selection changes, from code, the keyboard, the mouse or undo.
+        /// </summary>
         public event EventHandler SelectionChanged;
+        /// <summary>
+        /// Raised after the document is replaced.
+        /// </summary>
         public event EventHandler DocumentChanged;
         /// <summary>
         /// Raised on a left button press over the content; the sender is the element under the pointer.

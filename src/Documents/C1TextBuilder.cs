@@ -79,7 +79,12 @@ namespace C1.Silverlight.RichTextBox.Documents {
       this._elementId = el.UniqueId;
       this._index = index;
       this._count = count;
-      this._childrenIds = removedEls.Select(e => e.UniqueId).ToList();
+      // A position in a removed element, or anywhere inside it, moves to the removal point.
+      this._childrenIds = removedEls.SelectMany(Ids).ToList();
+    }
+
+    static IEnumerable<int> Ids(C1TextElement el) {
+      return new[] { el.UniqueId }.Concat(el.SelectMany(Ids));
     }
 
     public override void Transform(ref int elementId, ref int offset, bool insertBefore) {

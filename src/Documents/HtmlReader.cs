@@ -418,9 +418,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                             {
                                 iPosEnd = atts.Length;
                             }
-                            attVal = atts.Substring(iPos, iPosEnd - iPos);
+                            attVal = atts.Substring(iPos, iPosEnd - iPos).TrimEnd('/');
                         }
-                        attVal = attVal.TrimEnd('/');
                         // Skips the closing quote or separator.
                         iPos = iPosEnd + 1;
                     }

@@ -27,12 +27,22 @@ namespace System.Windows.Controls.Primitives
             }
         }
 
+        /// <summary>
+        /// The open popups, in the order they opened (VisualTreeHelper.GetOpenPopups).
+        /// </summary>
+        internal static readonly System.Collections.Generic.List<Popup> Open = new System.Collections.Generic.List<Popup>();
+
         public bool IsOpen
         {
             get { return _isOpen; }
             set
             {
                 _isOpen = value;
+                Open.Remove(this);
+                if (value)
+                {
+                    Open.Add(this);
+                }
                 if (_child != null)
                 {
                     _child.InvalidateMeasure();

@@ -23,6 +23,11 @@ namespace System.Windows.Media
             return GetChildren(reference)[childIndex];
         }
 
+        public static System.Collections.Generic.IEnumerable<System.Windows.Controls.Primitives.Popup> GetOpenPopups()
+        {
+            return System.Windows.Controls.Primitives.Popup.Open.ToList();
+        }
+
         /// <summary>
         /// A panel's children, or a control's template root.
         /// </summary>
