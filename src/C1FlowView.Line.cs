@@ -168,6 +168,7 @@ namespace C1.Silverlight.RichTextBox
         private List<C1LineFragment> _fragments = new List<C1LineFragment>();
         private C1Line _next;
         private C1Line _previous;
+        private int _viewElementCount;
 
         /// <summary>
         /// Gets all of the fragments that the <see cref="C1Line"/> is comprised of.
@@ -390,9 +391,17 @@ namespace C1.Silverlight.RichTextBox
             }
         }
 
+        /// <summary>
+        /// Painters add to the canvas on every pass, after the views' own elements; on a reused
+        /// canvas what they added on the last pass is removed first.
+        /// </summary>
         internal void CleanPaint()
         {
             DeferredText.Clear();
+            if (!ValidPaint)
+                _viewElementCount = Canvas.Children.Count;
+            while (Canvas.Children.Count > _viewElementCount)
+                Canvas.Children.RemoveAt(_viewElementCount);
         }
 
         private void UpdateHeightAndBaseline()

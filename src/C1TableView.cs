@@ -374,7 +374,7 @@ namespace C1.Silverlight.RichTextBox
             {
                 // available width is unbounded, so columns get their preferred widths
                 width = Math.Ceiling(columns.Sum(l => l.MaxWidth));
-                columns.ForEach(l => l.Width = C1TableLength.Auto);
+                columns.ForEach(l => l.EffWidth = C1TableLength.Auto);
             }
             int c = columns.Count;
 

@@ -58,8 +58,8 @@ namespace C1.Silverlight.RichTextBox {
 				int maxColSpan = 0;
 				// Grid rows are stored in doubled coordinates, so a raw length of 2n+1 means n
 				// columns; e.g. 7 entries give 3 columns.
-				for(int j = groupStart; j < row && j < _grid.Count; j++)
-					maxColSpan = Math.Max((_grid[j].Count - 1) / 2, maxColSpan);
+				for(int j = groupStart; j < row && 2 * j + 1 < _grid.Count; j++)
+					maxColSpan = Math.Max((_grid[2 * j + 1].Count - 1) / 2, maxColSpan);
 
 				// treat the row group as a large cell spanning all rows crossing its lifetime and ColumnCount columns
 				CollapseBorders(groupStart, 0, row - groupStart, maxColSpan, rowGroup.Key);
