@@ -363,9 +363,9 @@ namespace C1.Silverlight.RichTextBox
         internal override double InvalidateLayout(C1TextRange range)
         {            
             int lineIndex = _lines.FindValue(l => l.Start, l => l.End, range.Start);
-            // A change after the last line invalidates nothing here and reports the bottom of this
-            // view.
-            if (lineIndex >= _lines.Count)
+            // A change after the last line, or before any layout, invalidates nothing here and
+            // reports the bottom of this view.
+            if (lineIndex >= _lines.Count || _lines.Count == 0)
             {
                 return Origin.Y + DesiredSize.Height;
             }
