@@ -42,7 +42,7 @@ namespace C1.Silverlight.RichTextBox
         List<C1TextElement> _oldElements;
 
         /// <summary>
-        /// Gets actual source of event (on any level). Use Range.Parent as the level event should be raised at.
+        /// Gets actual source of event (on any level); the event bubbles from it up to the root.
         /// </summary>
         public C1TextElement Source { get; private set; }
         /// <summary>

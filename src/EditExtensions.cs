@@ -146,8 +146,8 @@ namespace C1.Silverlight.RichTextBox
         {
             C1TextPointer start = position;
             C1TextElement block = start.Element.GetParents().LastOrDefault(e => e is C1Block || e is C1Document);
-            // At the end of a block, the parents are split first so the break is placed in an
-            // element of its own after the existing content.
+            // At the end of a block, the parents are split first so the caret after the break gets
+            // an element of its own after the existing content.
             if (block != null && block.ContentEnd.DistanceTo(start) == 0)
             {
                 // if we are at block end split parent elements
@@ -235,6 +235,11 @@ namespace C1.Silverlight.RichTextBox
             {
                 C1Hyperlink hl = new C1Hyperlink() { NavigateUri = uri, Foreground = new SolidColorBrush(Colors.Blue), TextDecorations = C1TextDecorations.Underline };
                 C1TextElement first = g.First();
+                // Inlines of a span that an earlier link took in are linked already.
+                if (first.GetParents().Any(p => p is C1Hyperlink))
+                {
+                    continue;
+                }
                 first.Parent.Group(hl, first.Index, g.Last().Index - first.Index + 1);
             }
         }

@@ -38,7 +38,7 @@ namespace C1.Silverlight.RichTextBox.Documents
         ///Determines whether the passed type can be added to this element's children.
         ///</summary>
         ///<param name="type">Possible child type.</param>
-        ///<returns>true if type is ListItem. false otherwise.</returns>
+        ///<returns>true if type is ListItem or List. false otherwise.</returns>
 		public override bool IsValidChild(System.Type type)
         {
             // Nested lists are allowed directly as well as list items.

@@ -42,8 +42,8 @@ namespace C1.Silverlight.RichTextBox.Documents
 		}
 
 		/// <summary>
-		/// Offsets count positions under TextTagFilter, so block end tags that the filter drops
-		/// take no offset.
+		/// Offsets count positions under TextTagFilter: characters, objects and the block end
+		/// tags that Text turns into '\n', so they match offsets into Text.
 		/// </summary>
 		public C1TextRange(C1TextElement element, int start, int length)
 		{
@@ -130,8 +130,10 @@ namespace C1.Silverlight.RichTextBox.Documents
 		{
 			get
 			{
-				var startParents = Start.Element.GetParents();
-				var endParents = End.Element.GetParents();
+				// Ends between elements, as in an element's ContentRange, count from the caret
+				// inside the range: the closest one for Start, the one before for End.
+				var startParents = Start.ClosestCaret.Element.GetParents();
+				var endParents = (End.IsCaretPosition ? End : End.Enumerate(LogicalDirection.Backward).FirstOrDefault(p => p.IsCaretPosition) ?? End).Element.GetParents();
 				// Keeps the deepest level where both parent chains share one parent and at least
 				// one side is a block. The blocks returned are the siblings between the two ends
 				// at that level.
@@ -198,8 +200,8 @@ namespace C1.Silverlight.RichTextBox.Documents
 
 		/// <summary>
 		/// Returns false only for the end tag of a block that is not the root and not the last
-		/// child of the root. Text turns each such tag into '\n', and the offset constructor does
-		/// not count it.
+		/// child of the root. Text turns each such tag into '\n', and the offset constructor counts
+		/// it as one.
 		/// </summary>
 		public static bool TextTagFilter(Tag tag)
 		{
@@ -586,8 +588,8 @@ namespace C1.Silverlight.RichTextBox.Documents
 				{
 					if (p is C1ListItem)
 					{
-						// List items count only when the range covers them fully, counting every
-						// tag. Their style is set too, so list markers follow the text.
+						// List items count only when the range covers them fully, tags aside. Their
+						// style is set too, so list markers follow the text.
 						if (p.ContentStart < Start && System.Math.Abs(p.ContentStart.GetOffsetToPosition(Start, tag => true)) != 0)
 							continue;
 						if (p.ContentEnd > End && System.Math.Abs(p.ContentEnd.GetOffsetToPosition(End, tag => true)) != 0)
@@ -650,10 +652,10 @@ namespace C1.Silverlight.RichTextBox.Documents
 				var sb = new System.Text.StringBuilder();
 				for (var pos = runStart; pos < runEnd; pos = pos.GetPositionAtOffset(1))
 					sb.Append(transform(pos, run.Text[pos.Offset]));
-				// The text is replaced through Remove and Insert, so the change goes through the
-				// run's text-change path.
-				run.Remove(runStart.Offset, runEnd.Offset - runStart.Offset);
+				// The text is replaced through Insert and Remove, so the change goes through the
+				// run's text-change path; inserting first keeps the range's end after the new text.
 				run.Insert(runStart.Offset, sb.ToString());
+				run.Remove(runStart.Offset + sb.Length, sb.Length);
 			}
 		}
 

@@ -22,14 +22,14 @@ namespace C1.Silverlight.RichTextBox.Documents {
       while (hr.Read() && !end) {
         HtmlStyle style;
         switch (hr.NodeType) {
+          case XmlNodeType.Comment:
           case XmlNodeType.Text:
           case XmlNodeType.Whitespace:
-            // The first text node after an opening style tag is taken as the style sheet. It is
-            // parsed instead of being added as text. Later text is added normally.
+            // Text and comments up to the closing style tag are parsed as the style sheet (a sheet
+            // is often wrapped in a comment) instead of being added. Other comments are dropped.
             if (styling) {
               styleSheet.ParseSheet(hr.Value);
-              styling = false;
-            } else if (!scripting) {
+            } else if (!scripting && hr.NodeType != XmlNodeType.Comment) {
               hfl.Add(new HtmlFragment(hr, null));
             }
             break;
@@ -70,7 +70,7 @@ namespace C1.Silverlight.RichTextBox.Documents {
                 break;
 
               case "style":
-                // An empty style block has no text to take as the sheet.
+                // The sheet ends here, also for an empty style block.
                 styling = false;
                 break;
 

@@ -879,8 +879,8 @@ namespace C1.Silverlight.RichTextBox.Documents
 				value *= 2.834645669291339;
 				break;
 			case "pica":
-				// 'em' and 'ex' are taken as a fixed 10pt each, not relative to any inherited font
-				// size.
+				// A pica is 12pt. 'em' and 'ex' below are taken as a fixed 10pt each, not relative
+				// to any inherited font size.
 				value *= 12;
 				break;
 			case "em":

@@ -170,9 +170,9 @@ namespace C1.Silverlight.RichTextBox.Serialization
                 case "ul":
                 case "ol":
                     var list = new C1List();
-                    // The default sheet has no rule for ol; a type or list-style-type overrides this.
-                    if (node.Name == "ol")
-                        list.MarkerStyle = TextMarkerStyle.Decimal;
+                    // The default sheet has no marker rule, and the marker style is inherited, so a
+                    // ul in an ol sets its own; a type or list-style-type overrides this.
+                    list.MarkerStyle = node.Name == "ol" ? TextMarkerStyle.Decimal : TextMarkerStyle.Disc;
                     int start;
                     if (int.TryParse(node.Attributes["start"], out start))
                         list.StartIndex = start;

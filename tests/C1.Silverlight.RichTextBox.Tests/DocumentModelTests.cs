@@ -129,7 +129,7 @@ namespace C1.Silverlight.RichTextBox.Tests
                 new object[] { chars.FontStyle, chars.FontSize, chars.FontFamily, chars.Foreground, chars.InlineBackground, chars.TextDecorations, chars.InlineAlignment });
             Assert.Equal(FontWeights.Bold, new C1TextRange(doc, 1, 2).FontWeight);
 
-            var first = new C1TextRange(doc, 1, 2);
+            var first = doc.Children[0].ContentRange;
             first.TextAlignment = C1TextAlignment.Center;
             first.Margin = new Thickness(1, 2, 3, 10);
             first.Padding = new Thickness(5);
@@ -159,8 +159,10 @@ namespace C1.Silverlight.RichTextBox.Tests
             Assert.Equal("HELLO WORLD  X\nNEW LINE", doc.ContentRange.Text);
             doc.ContentRange.ToLowercase();
             Assert.Equal("hello world  x\nnew line", doc.ContentRange.Text);
-            new C1TextRange(doc, 0, 5).ToggleCase();
+            var hello = new C1TextRange(doc, 0, 5);
+            hello.ToggleCase();
             Assert.Equal("HELLO world  x\nnew line", doc.ContentRange.Text);
+            Assert.Equal("HELLO", hello.Text);
             // A word that goes on in the next run is one word.
             doc.ContentRange.CapitalizeWords();
             Assert.Equal("Hello World  X\nNew Line", doc.ContentRange.Text);

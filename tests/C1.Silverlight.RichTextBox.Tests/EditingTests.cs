@@ -142,15 +142,19 @@ namespace C1.Silverlight.RichTextBox.Tests
             Assert.Equal(Colors.Blue, ((SolidColorBrush)Run(link).Foreground).Color);
             Assert.Same(C1TextDecorations.Underline, Run(link).TextDecorations);
 
+            // A span between the runs goes into the new link, which holds no other link.
+            var span = new C1Span();
+            span.Children.Add(new C1Run { Text = "big " });
+            para.Children.Insert(1, span);
             var all = new C1TextRange(Run(para).ContentStart, Run(link).ContentEnd);
             all.MakeHyperlink(new Uri("http://b.example/"));
             link = Assert.IsType<C1Hyperlink>(Assert.Single(para.Children));
             Assert.Equal("http://b.example/", link.NavigateUri.ToString());
-            Assert.All(link.Children, c => Assert.IsType<C1Run>(c));
-            Assert.Equal("Hello world", doc.ContentRange.Text);
+            Assert.Single(doc.ContentRange.Elements.OfType<C1Hyperlink>());
+            Assert.Equal("Hello big world", doc.ContentRange.Text);
 
             all.RemoveHyperlinks();
-            Assert.All(para.Children, c => Assert.IsType<C1Run>(c));
+            Assert.Empty(doc.ContentRange.Elements.OfType<C1Hyperlink>());
         }
 
         [Fact]

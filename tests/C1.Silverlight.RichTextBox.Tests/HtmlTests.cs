@@ -17,11 +17,11 @@ namespace C1.Silverlight.RichTextBox.Tests
     public class HtmlTests
     {
         const string Sample =
-            "<html><head><style>.big { font-size:18pt; color:#f00 }</style></head><body>" +
+            "<html><head><style><!-- .big { font-size:18pt; color:#f00 } --></style></head><body>" +
             "<p style='text-align:center;margin-left:15pt'>A <b>bold</b> <i>it</i> <u>un</u> <span class=big>big</span>" +
             " <span style='color:rgb(0,128,0);font-size:9pt'>g</span><script>x</script></p>" +
             "<p><a href='http://x.org/'>link</a></p>" +
-            "<ol type='i'><li>one<li>two</ol><ul style='list-style-type:square'><li>three</ul>" +
+            "<ol type='i'><li>one<li>two<ul><li>n</ul></ol><ul style='list-style-type:square'><li>three</ul>" +
             "<table border=1><tr><td>c1<td style='border:2px solid blue'>c2</tr></table>" +
             "</body>after";
 
@@ -66,7 +66,7 @@ namespace C1.Silverlight.RichTextBox.Tests
         {
             var doc = Import(Sample);
             // Each block end gives a line break; the script and the text after the body are dropped.
-            Assert.Equal("A bold it un big g\nlink\none\n\ntwo\n\n\nthree\n\n\nc1\n\nc2\n\n\n", doc.ContentRange.Text);
+            Assert.Equal("A bold it un big g\nlink\none\n\ntwo\nn\n\n\n\n\nthree\n\n\nc1\n\nc2\n\n\n", doc.ContentRange.Text);
             Assert.Equal(FontWeights.Bold, Run(doc, "bold").FontWeight);
             Assert.Equal(FontStyles.Italic, Run(doc, "it").FontStyle);
             Assert.Same(C1TextDecorations.Underline, Run(doc, "un").TextDecorations);
@@ -81,7 +81,8 @@ namespace C1.Silverlight.RichTextBox.Tests
             Assert.Equal("http://x.org/", link.NavigateUri.OriginalString);
             Assert.Equal(Colors.Blue, ColorOf(link.Foreground));
             var lists = All(doc).OfType<C1List>().ToList();
-            Assert.Equal(new[] { TextMarkerStyle.LowerRoman, TextMarkerStyle.Square }, lists.Select(l => l.MarkerStyle));
+            // The marker style is inherited, so the ul in the ol needs its own.
+            Assert.Equal(new[] { TextMarkerStyle.LowerRoman, TextMarkerStyle.Disc, TextMarkerStyle.Square }, lists.Select(l => l.MarkerStyle));
             Assert.Equal(2, lists[0].Children.Count);
             var cells = All(doc).OfType<C1TableCell>().ToList();
             Assert.Equal(new Thickness(1), First<C1Table>(doc).BorderThickness);
