@@ -170,7 +170,8 @@ namespace C1.Silverlight.RichTextBox
             // The caret is collapsed at the click so the replacement callback works on the range
             // that was clicked.
             _rtb.Selection = new C1TextRange(position);
-            _spellChecker.ShowSuggestionsMenu(_rtb, args.GetPosition(null), errorRange.Text, s => errorRange.Text = s);
+            // The replacement is one undo step.
+            _spellChecker.ShowSuggestionsMenu(_rtb, args.GetPosition(null), errorRange.Text, s => { using (new DocumentHistoryGroup(_rtb.History)) errorRange.Text = s; });
         }
 
         [SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]

@@ -205,14 +205,15 @@ namespace C1.Silverlight.RichTextBox
         }
 
         /// <summary>
-        /// When the line ends in a newline, the caret stops before it rather than after it.
+        /// When the line ends in a newline, the caret stops before it rather than after it; so it
+        /// does when the line wraps, as its end is also the next line's start.
         /// </summary>
         internal C1.Silverlight.RichTextBox.Documents.C1TextPointer LastCaretPosition
         {
             get
             {
                 var position = Fragments.Last().End;
-                if (object.Equals(position.PreviousSymbol, '\n'))
+                if (object.Equals(position.PreviousSymbol, '\n') || Next != null && position == Next.Start)
                     return position.GetPositionAtOffset(-1);
 
                 return position;

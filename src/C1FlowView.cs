@@ -280,8 +280,9 @@ namespace C1.Silverlight.RichTextBox
                     line.SpansPresenters = line.CanSpanPresenters;
                     // A line that cannot span presenters and is not first in its area is pushed
                     // whole into the next area by flowing it again from the area's top. Before
-                    // the first area ends, the only known area top is the document's top (0).
-                    if ((presenterTop == 0 ? line.Top : line.RelativeTop) != presenterTop && !line.CanSpanPresenters)
+                    // the first area ends, the only known area tops are the page tops, every page
+                    // as high as the first.
+                    if ((presenterTop == 0 ? line.Top % Math.Max(1, ViewManager.GetAvailableSize(0).Height) : line.RelativeTop) != presenterTop && !line.CanSpanPresenters)
                     {
                         position = line.Start;
                         lineIndex--;

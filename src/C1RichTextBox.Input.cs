@@ -64,6 +64,9 @@ namespace C1.Silverlight.RichTextBox
             using (new DocumentHistoryGroup(History))
             {
                 var caret = edit();
+                // The pointer a line break returns lets text inserted at it go before it, which
+                // would put the caret one character past typed text; the caret is a plain position.
+                caret = new C1TextPointer(caret.Element, caret.Offset);
                 Select(caret, caret);
             }
             ScrollToCaret();
@@ -125,9 +128,11 @@ namespace C1.Silverlight.RichTextBox
                     break;
                 case Key.Z when ctrl:
                     History.Undo();
+                    ScrollToCaret();
                     break;
                 case Key.Y when ctrl:
                     History.Redo();
+                    ScrollToCaret();
                     break;
                 case Key.C when ctrl:
                 case Key.X when ctrl:

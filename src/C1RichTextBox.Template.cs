@@ -39,18 +39,27 @@ namespace C1.Silverlight.RichTextBox
             UpdateContent();
         }
 
+        /// <summary>
+        /// Gets or sets when the horizontal scroll bar shows.
+        /// </summary>
         public ScrollBarVisibility HorizontalScrollBarVisibility
         {
             get { return _horizontalScrollBarVisibility; }
             set { _horizontalScrollBarVisibility = value; UpdateScrollPresenter(); }
         }
 
+        /// <summary>
+        /// Gets or sets when the vertical scroll bar shows.
+        /// </summary>
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
             get { return _verticalScrollBarVisibility; }
             set { _verticalScrollBarVisibility = value; UpdateScrollPresenter(); }
         }
 
+        /// <summary>
+        /// Gets or sets whether lines wrap at the control's width in Draft view.
+        /// </summary>
         public TextWrapping TextWrapping
         {
             get { return _textWrapping; }

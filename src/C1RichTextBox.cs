@@ -29,6 +29,9 @@ namespace C1.Silverlight.RichTextBox
         private C1Document _document;
         private C1TextRange _selection;
 
+        /// <summary>
+        /// Creates an editor holding an empty document.
+        /// </summary>
         public C1RichTextBox()
         {
             DefaultStyleKey = typeof(C1RichTextBox);

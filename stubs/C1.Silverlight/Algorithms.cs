@@ -40,12 +40,12 @@ namespace C1.Silverlight
         }
 
         /// <summary>
-        /// The items, in order, that meet the closed interval [from, to].
+        /// The items, in order, whose [start, end) meets [from, to); one starting at to is left out.
         /// </summary>
         public static IEnumerable<T> FindRange<T, TKey>(this IList<T> list, Func<T, TKey> start, Func<T, TKey> end, TKey from, TKey to)
         {
             Comparer<TKey> comparer = Comparer<TKey>.Default;
-            for (int i = Math.Max(0, list.FindValue(start, end, from)); i < list.Count && comparer.Compare(start(list[i]), to) <= 0; i++)
+            for (int i = Math.Max(0, list.FindValue(start, end, from)); i < list.Count && comparer.Compare(start(list[i]), to) < 0; i++)
             {
                 if (comparer.Compare(end(list[i]), from) > 0 || comparer.Compare(start(list[i]), from) >= 0)
                 {

@@ -10,7 +10,6 @@ namespace System.Windows.Controls.Primitives
         private double _maximum = 1;
         private double _value;
 
-        public double SmallChange { get; set; } = 0.1;
         public double LargeChange { get; set; } = 1;
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
 

@@ -1,8 +1,6 @@
 // Stand-in for Silverlight: arguments of key events.
 namespace System.Windows.Input
 {
-    public delegate void KeyEventHandler(object sender, KeyEventArgs e);
-
     public sealed class KeyEventArgs : RoutedEventArgs
     {
         /// <summary>

@@ -1,8 +1,6 @@
 // Stand-in for Silverlight: arguments of mouse button events.
 namespace System.Windows.Input
 {
-    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
-
     public sealed class MouseButtonEventArgs : MouseEventArgs
     {
         public MouseButtonEventArgs(Point position)

@@ -1,8 +1,6 @@
 // Stand-in for Silverlight: arguments of mouse events.
 namespace System.Windows.Input
 {
-    public delegate void MouseEventHandler(object sender, MouseEventArgs e);
-
     public class MouseEventArgs : RoutedEventArgs
     {
         private readonly Point _position;

@@ -15,11 +15,6 @@ namespace System.Windows.Threading
         {
         }
 
-        public bool CheckAccess()
-        {
-            return true;
-        }
-
         public void BeginInvoke(Action a)
         {
             _queue.Enqueue(a);

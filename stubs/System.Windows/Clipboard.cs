@@ -5,11 +5,6 @@ namespace System.Windows
     {
         private static string _text = "";
 
-        public static bool ContainsText()
-        {
-            return _text.Length > 0;
-        }
-
         public static string GetText()
         {
             return _text;

@@ -3,6 +3,5 @@ namespace System.Windows
 {
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        public Exception ErrorException { get; set; }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for Silverlight: property metadata (default value and change callback).
 namespace System.Windows
 {
-    public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
-
     public class PropertyMetadata
     {
         public PropertyMetadata(object defaultValue)

@@ -1,8 +1,6 @@
 // Stand-in for Silverlight: the old and new value of a changed property.
 namespace System.Windows
 {
-    public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
-
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
         public RoutedPropertyChangedEventArgs(T oldValue, T newValue)

@@ -107,7 +107,8 @@ public class ControlTests
         Host.SendKey(Key.Right);
         Host.SendKey(Key.Enter, modifiers);
         Host.SendText("x");
-        Assert.Equal(new[] { "ab", "xcd" }, PaintedLines(rtb));
+        Host.SendText("y");
+        Assert.Equal(new[] { "ab", "xycd" }, PaintedLines(rtb));
         Assert.Equal(hard ? 2 : 1, rtb.Document.Blocks.Count);
     }
 
@@ -142,6 +143,16 @@ public class ControlTests
         Host.SendKey(Key.Right);
         Host.SendKey(Key.Right, ModifierKeys.Shift);
         Assert.Equal("l", rtb.Selection.Text);
+    }
+
+    [Fact]
+    public void EndKeepsTheCaretOnAWrappedLine()
+    {
+        var rtb = Show("<p>aaaa bbbb cccc</p>", 100);
+        Host.SendKey(Key.End);
+        Assert.Equal(new[] { new Point(72, 0) }, Carets(rtb));
+        Host.SendKey(Key.Home, ModifierKeys.Shift);
+        Assert.Equal("aaaa bbbb", rtb.Selection.Text);
     }
 
     [Fact]
@@ -249,6 +260,9 @@ public class ControlTests
         rtb.SpellChecker = null;
         rtb.Dispatcher.ProcessQueue();
         Assert.Empty(Underlines(rtb));
+        // Choosing the suggestion was one undo step.
+        Host.SendKey(Key.Z, ModifierKeys.Control);
+        Assert.Equal("a helo helo ", rtb.Text.TrimEnd('\n'));
     }
 
     private class Painter : IRichTextPainter
@@ -297,14 +311,19 @@ public class ControlTests
     [Fact]
     public void PrintViewShowsPages()
     {
-        var rtb = Show(string.Concat(Enumerable.Range(1, 5).Select(i => "<p>line " + i + "</p>")), 500, 400);
+        var rtb = Show(string.Concat(Enumerable.Range(1, 6).Select(i => "<p>line " + i + "</p>")), 500, 400);
         rtb.PageLayout = new C1PageLayout { Width = 200, Height = 100, Padding = new Thickness(10) };
         rtb.ViewMode = TextViewMode.Print;
         rtb.Dispatcher.ProcessQueue();
         var pages = Descendants(rtb).OfType<C1PagesPanel>().Single().Children;
-        Assert.Equal(2, pages.Count);
+        Assert.Equal(3, pages.Count);
         Assert.Equal(new[] { "line 1", "line 2", "line 3" }, PaintedLines(pages[0]));
+        // Line 6 starts where page 2 ends; moving the caret there repaints it on page 3 only.
+        for (int i = 0; i < 5; i++)
+            Host.SendKey(Key.Down);
         Assert.Equal(new[] { "line 4", "line 5" }, PaintedLines(pages[1]));
+        Assert.Equal(new[] { "line 6" }, PaintedLines(pages[2]));
+        Assert.Single(Carets(pages[2]));
         Assert.Equal(new Point(200, 0), pages[1].TransformToVisual(pages[0]).Transform(new Point()));
     }
 
@@ -317,14 +336,19 @@ public class ControlTests
         Assert.Equal(0, bar.Value);
         double max = bar.Maximum;
         Assert.True(max > 400);
+        Host.SendText("x");
         for (int i = 0; i < 10; i++)
             Host.SendKey(Key.Down);
         Assert.True(bar.Value > 200);
         Assert.Contains("line 11", PaintedLines(rtb));
-        Assert.DoesNotContain("line 1", PaintedLines(rtb));
+        Assert.DoesNotContain("xline 1", PaintedLines(rtb));
         Host.SendKey(Key.Back);
         Host.SendKey(Key.Back);
         Assert.True(bar.Maximum < max);
+        // Undoing back to the first edit brings the caret at the top into view.
+        for (int i = 0; i < 3; i++)
+            Host.SendKey(Key.Z, ModifierKeys.Control);
+        Assert.Equal(0, bar.Value);
     }
 
     [Fact]
