@@ -254,7 +254,7 @@ namespace C1.Silverlight.RichTextBox
         {
             var styles = _styleOverrides.SelectMany(o => o.GetStyles(range)).ToList();
             var cuts = styles.SelectMany(s => new[] { s.Range.Start, s.Range.End }).Distinct()
-                .OrderBy(p => p, Comparer<C1TextPointer>.Create((a, b) => a < b ? -1 : a > b ? 1 : 0)).ToList();
+                .OrderBy(p => p).ToList();
             for (int i = 0; i + 1 < cuts.Count; i++)
             {
                 var style = new C1TextElementStyle();

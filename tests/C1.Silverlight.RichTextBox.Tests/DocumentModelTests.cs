@@ -41,7 +41,7 @@ namespace C1.Silverlight.RichTextBox.Tests
         }
 
         // The tree as text: element types, run texts and local style values.
-        static string Dump(C1TextElement el)
+        internal static string Dump(C1TextElement el)
         {
             var run = el as C1Run;
             return el.GetType().Name + (run != null ? "'" + run.Text + "'" : "")

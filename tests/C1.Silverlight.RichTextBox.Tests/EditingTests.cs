@@ -31,15 +31,6 @@ namespace C1.Silverlight.RichTextBox.Tests
             return (C1Run)block.Children[index];
         }
 
-        // The tree as text: element types, run texts and local style values.
-        static string Dump(C1TextElement el)
-        {
-            var run = el as C1Run;
-            return el.GetType().Name + (run != null ? "'" + run.Text + "'" : "")
-                + "{" + string.Join(",", el.Style.Select(kv => kv.Value)) + "}"
-                + "(" + string.Join(" ", el.Children.Select(Dump)) + ")";
-        }
-
         [Fact]
         public void DeleteJoinsBlocksAndLeavesACaretRun()
         {
@@ -191,7 +182,7 @@ namespace C1.Silverlight.RichTextBox.Tests
             link.Children.Add(new C1Run { Text = "link" });
             doc.Children[1].Children.Add(link);
             var history = new DocumentHistory(doc, () => doc.ContentRange, r => { });
-            var before = Dump(doc);
+            var before = DocumentModelTests.Dump(doc);
             var range = new C1TextRange(doc, 3, 5);
             var pos = new C1TextPointer(Run(doc.Children[0]), 2);
             using (new DocumentHistoryGroup(history))
@@ -209,12 +200,12 @@ namespace C1.Silverlight.RichTextBox.Tests
                     case "UndoList": item.ContentRange.UndoList(); break;
                 }
             }
-            var after = Dump(doc);
+            var after = DocumentModelTests.Dump(doc);
             Assert.NotEqual(before, after);
             history.Undo();
-            Assert.Equal(before, Dump(doc));
+            Assert.Equal(before, DocumentModelTests.Dump(doc));
             history.Redo();
-            Assert.Equal(after, Dump(doc));
+            Assert.Equal(after, DocumentModelTests.Dump(doc));
         }
 
         [Fact]
