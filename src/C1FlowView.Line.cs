@@ -206,17 +206,19 @@ namespace C1.Silverlight.RichTextBox
 
         /// <summary>
         /// When the line ends in a newline, the caret stops before it rather than after it; so it
-        /// does when the line wraps, as its end is also the next line's start.
+        /// does before the space where the line wraps between words. A line that wraps inside a
+        /// word ends at the next line's start, so the caret leans backward to stay on this line.
         /// </summary>
         internal C1.Silverlight.RichTextBox.Documents.C1TextPointer LastCaretPosition
         {
             get
             {
                 var position = Fragments.Last().End;
-                if (object.Equals(position.PreviousSymbol, '\n') || Next != null && position == Next.Start)
+                bool wraps = Next != null && position == Next.Start;
+                if (object.Equals(position.PreviousSymbol, '\n') || wraps && Fragments.Last().Whitespace)
                     return position.GetPositionAtOffset(-1);
 
-                return position;
+                return wraps ? new C1TextPointer(position.Element, position.Offset, LogicalDirection.Backward) : position;
             }
         }
 

@@ -135,8 +135,7 @@ namespace C1.Silverlight.RichTextBox
                 return new Rect(Origin, Origin);
             }
 
-            int index = _lines.FindValue(l => l.Start, l => l.End, position);
-            index = Math.Max(Math.Min(index, _lines.Count - 1), 0);
+            int index = FindLine(position);
 
             C1Line line = _lines[index];
             // A stale line must not be measured; layout is rerun and the lookup restarted, which
@@ -183,8 +182,7 @@ namespace C1.Silverlight.RichTextBox
                 return position;
             }
 
-            int index = _lines.FindValue(l => l.Start, l => l.End, position);
-            index = Math.Max(Math.Min(index, _lines.Count - 1), 0);
+            int index = FindLine(position);
 
             C1Line line = _lines[index];
             C1LineFragment fragment = line.FindFragment(position);
@@ -206,6 +204,17 @@ namespace C1.Silverlight.RichTextBox
             return position;
         }
 
+        /// <summary>
+        /// The index of the line that holds a position; a position leaning backward at a line's
+        /// start is the end of the line before, as a wrapped line's End is.
+        /// </summary>
+        private int FindLine(C1TextPointer position)
+        {
+            int index = _lines.FindValue(l => l.Start, l => l.End, position);
+            index = Math.Max(Math.Min(index, _lines.Count - 1), 0);
+            return index > 0 && position.LogicalDirection == LogicalDirection.Backward && position == _lines[index].Start ? index - 1 : index;
+        }
+
         internal override C1Line GetLine(C1TextPointer position)
         {
             if (_lines.Count == 0)
@@ -213,8 +222,7 @@ namespace C1.Silverlight.RichTextBox
                 return null;
             }
 
-            int index = _lines.FindValue(l => l.Start, l => l.End, position);
-            index = Math.Max(Math.Min(index, _lines.Count - 1), 0);
+            int index = FindLine(position);
 
             C1Line line = _lines[index];
             C1LineFragment fragment = line.FindFragment(position);

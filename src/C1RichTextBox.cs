@@ -183,12 +183,15 @@ namespace C1.Silverlight.RichTextBox
         }
 
         /// <summary>
-        /// Replaces the whole content and puts the caret at the start.
+        /// Replaces the whole content in one undo step and puts the caret at the start.
         /// </summary>
         private void ReplaceContent(Action<C1TextRange> replace)
         {
-            replace(Document.ContentRange);
-            Selection = new C1TextRange(Document.ContentStart.ClosestCaret);
+            using (new DocumentHistoryGroup(History))
+            {
+                replace(Document.ContentRange);
+                Selection = new C1TextRange(Document.ContentStart.ClosestCaret);
+            }
         }
 
         private void UpdateCalculatedProperties()

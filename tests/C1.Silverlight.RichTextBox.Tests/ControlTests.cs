@@ -156,6 +156,30 @@ public class ControlTests
     }
 
     [Fact]
+    public void EndAndAClickStayOnALineBrokenInsideAWord()
+    {
+        // The first line shows "abcdefghijkl" and breaks inside the word.
+        var rtb = Show("<p>abcdefghijklmnopqrstuvwxyz</p>", 100);
+        Host.SendKey(Key.End);
+        Assert.Equal(new[] { new Point(96, 0) }, Carets(rtb));
+        Host.SendText("!");
+        Assert.Equal("abcdefghijkl!mnopqrstuvwxyz", rtb.Text.TrimEnd());
+        rtb = Show("<p>abcdefghijklmnopqrstuvwxyz</p>", 100);
+        Host.SendMouseLeftButtonDown(new Point(99, 8));
+        Host.SendMouseLeftButtonUp(new Point(99, 8));
+        Assert.Equal(new[] { new Point(96, 0) }, Carets(rtb));
+        Host.SendKey(Key.Down);
+        Assert.Equal(new[] { new Point(96, 20) }, Carets(rtb));
+        Host.SendKey(Key.Up);
+        Host.SendKey(Key.End);
+        Host.SendKey(Key.Home, ModifierKeys.Shift);
+        Assert.Equal("abcdefghijkl", rtb.Selection.Text);
+        Host.SendKey(Key.Right);
+        Host.SendText("?");
+        Assert.Equal("abcdefghijkl?mnopqrstuvwxyz", rtb.Text.TrimEnd());
+    }
+
+    [Fact]
     public void ClickPlacesTheCaretAndDragSelects()
     {
         var rtb = Show("<p>Hello world</p><p>Second</p>");
@@ -181,6 +205,18 @@ public class ControlTests
         Assert.Equal("xyab", rtb.Text.TrimEnd());
         Host.SendText("z");
         Assert.Equal("xyzab", rtb.Text.TrimEnd());
+    }
+
+    [Fact]
+    public void ReplacingTheContentIsOneUndoStep()
+    {
+        var rtb = Show("<p>one <b>two</b></p><p>three</p>");
+        Host.SendText("x");
+        Host.SendKey(Key.Z, ModifierKeys.Control);
+        Assert.Equal("one two\nthree", rtb.Text.TrimEnd());
+        Host.SendKey(Key.Z, ModifierKeys.Control);
+        Assert.Equal("", rtb.Text.TrimEnd());
+        Assert.False(rtb.History.CanUndo);
     }
 
     [Theory]
