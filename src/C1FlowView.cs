@@ -324,7 +324,9 @@ namespace C1.Silverlight.RichTextBox
             // A width of at least 1 keeps a zero or negative width from giving an empty line on
             // every pass.
             availableWidth = Math.Max(availableWidth, 1);
-            C1Line line = new C1Line(this) { RelativeTop = top, AvailableWidth = availableWidth, Start = position };
+            // The start leans forward so it belongs to this line, also when flowing resumes at a
+            // reused line's End, which leans backward.
+            C1Line line = new C1Line(this) { RelativeTop = top, AvailableWidth = availableWidth, Start = new C1TextPointer(position.Element, position.Offset) };
             if (lineIndex == 0)
             {
                 // Only the block's first line gets the text indent.

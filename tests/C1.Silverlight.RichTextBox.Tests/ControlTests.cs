@@ -180,6 +180,19 @@ public class ControlTests
     }
 
     [Fact]
+    public void HomeStaysOnALineFlowedAgainAfterTheLineAboveIsReused()
+    {
+        var rtb = Show("<p>aaaa bbbb cccc dddd eeee ffff</p>", 100);
+        Host.SendMouseLeftButtonDown(new Point(17, 28));
+        Host.SendMouseLeftButtonUp(new Point(17, 28));
+        // A change on the third line flows the second again from the first line's end.
+        new C1TextRange(rtb.Document, 25, 0).Text = "z";
+        rtb.Dispatcher.ProcessQueue();
+        Host.SendKey(Key.Home);
+        Assert.Equal(new[] { new Point(0, 20) }, Carets(rtb));
+    }
+
+    [Fact]
     public void ClickPlacesTheCaretAndDragSelects()
     {
         var rtb = Show("<p>Hello world</p><p>Second</p>");
