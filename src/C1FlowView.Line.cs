@@ -207,7 +207,8 @@ namespace C1.Silverlight.RichTextBox
         /// <summary>
         /// When the line ends in a newline, the caret stops before it rather than after it; so it
         /// does before the space where the line wraps between words. A line that wraps inside a
-        /// word ends at the next line's start, so the caret leans backward to stay on this line.
+        /// word ends at the next line's start, so the caret is the line's End, which leans backward
+        /// to stay on this line.
         /// </summary>
         internal C1.Silverlight.RichTextBox.Documents.C1TextPointer LastCaretPosition
         {
@@ -218,7 +219,7 @@ namespace C1.Silverlight.RichTextBox
                 if (object.Equals(position.PreviousSymbol, '\n') || wraps && Fragments.Last().Whitespace)
                     return position.GetPositionAtOffset(-1);
 
-                return wraps ? new C1TextPointer(position.Element, position.Offset, LogicalDirection.Backward) : position;
+                return wraps ? End : position;
             }
         }
 
