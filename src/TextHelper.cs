@@ -130,7 +130,7 @@ namespace C1.Silverlight.RichTextBox
             var block = new TextBlock
                 {
                     FontFamily = DecodeFamily(family),
-                    FontWeight = weight == 1 ? FontWeights.Bold : FontWeights.Normal,
+                    FontWeight = DecodeWeight(weight),
                     FontStyle = style == 1 ? FontStyles.Italic : FontStyles.Normal,
                     FontSize = fontsize,
                     Text = c.ToString(),
