@@ -206,7 +206,10 @@ namespace C1.Silverlight.RichTextBox.Documents
             if (_html[_position] == '<')
             {
                 //Check if Tag, or comment
-                end = IndexOfUnquoted(_html, '>', _position + 1);
+                // Quotes in a comment's text quote nothing, so they must not hide its closing ">".
+                end = String.CompareOrdinal(_html, _position + 1, COMMENT_TAG, 0, COMMENT_TAG.Length) == 0
+                    ? _html.IndexOf('>', _position + 1)
+                    : IndexOfUnquoted(_html, '>', _position + 1);
                 if (end > -1)
                 {
                     //Parse Tag Node

@@ -749,6 +749,8 @@ namespace C1.Silverlight.RichTextBox.Documents
 			}
 			if (!double.IsNaN(width))
 			{
+				// border-width and border-top-width name the same sides as border and border-top.
+				name = name.Replace("-width", string.Empty);
 				int dash = name.IndexOf('-');
 				// The shorthand border sets all four sides. A side name builds on any Border
 				// already stored.
@@ -801,9 +803,9 @@ namespace C1.Silverlight.RichTextBox.Documents
 		private static string ParseFontFamily(string value)
 		{
 			var families = value.Split(new char[] { ',' });
-			// Only the first family in the list is kept, because the element takes a single family
-			// name.
-			return families[0].Trim();
+			// Only the first family in the list is kept, without its quotes, because the element
+			// takes a single family name.
+			return families[0].Trim().Trim(new char[] { '\'', '\"' });
 		}
 
 		private static double ParseFontSize(string s)

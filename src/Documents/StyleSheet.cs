@@ -39,7 +39,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 			"SUP               { vertical-align:super;font-size:smaller; }" +
 			"SUB               { vertical-align:sub;font-size:smaller; }";
 
-		static Regex _rxComments = new Regex(@"/\*[^*]*\*/");
+		static Regex _rxComments = new Regex(@"/\*.*?\*/", RegexOptions.Singleline);
 
 		#region Construct
 		/// <summary>

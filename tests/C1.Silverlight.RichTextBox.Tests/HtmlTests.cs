@@ -148,5 +148,18 @@ namespace C1.Silverlight.RichTextBox.Tests
             Assert.Equal(16, doc.Children[0].FontSize);
             Assert.Same(Cursors.Arrow, Import(doc.ContentRange.Html).Children[0].Cursor);
         }
+
+        [Fact]
+        public void CommentsWithStarsOrQuotesAndLonghandStylesAreRead()
+        {
+            // A '*' in a sheet comment kept the comment, a quote in a comment showed it as text, a
+            // quoted family kept a quote and border widths were dropped.
+            var doc = Import("<style>/** a * b **/ p { color:#f00 }</style><p>a<!-- it's --> b</p>" +
+                "<p style=\"font-family:'Times New Roman', serif;border-width:2px;border-top-width:3px\">c</p>");
+            Assert.Equal("a b\nc", doc.ContentRange.Text);
+            Assert.Equal(Color.FromArgb(255, 255, 0, 0), ColorOf(doc.Children[0].Foreground));
+            Assert.Equal("Times New Roman", doc.Children[1].FontFamily.Source);
+            Assert.Equal(new Thickness(2, 3, 2, 2), doc.Children[1].BorderThickness);
+        }
     }
 }
