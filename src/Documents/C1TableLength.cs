@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Globalization;
 
 namespace C1.Silverlight.RichTextBox.Documents
 {
@@ -62,9 +63,9 @@ namespace C1.Silverlight.RichTextBox.Documents
             switch (_unitType)
             {
                 case C1TableUnitType.Percent:
-                    return _value + "%";
+                    return _value.ToString(CultureInfo.InvariantCulture) + "%";
                 case C1TableUnitType.Pixel:
-                    return _value.ToString();
+                    return _value.ToString(CultureInfo.InvariantCulture);
                 default:
                     return "Auto";
             }

@@ -30,11 +30,11 @@ namespace C1.Silverlight.RichTextBox.Documents
 				{
 					// A trailing percent sign that fails to parse falls through to the plain
 					// parse, which fails too, giving Auto.
-					if (Double.TryParse(text.TrimEnd('%'), out number))
+					if (Double.TryParse(text.TrimEnd('%'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number))
 						return new C1TableLength(number, C1TableUnitType.Percent);
 				}
 
-				if(Double.TryParse(text, out number))
+				if(Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number))
 					return new C1TableLength(number);
 			}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -160,6 +161,23 @@ namespace C1.Silverlight.RichTextBox.Tests
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), ColorOf(doc.Children[0].Foreground));
             Assert.Equal("Times New Roman", doc.Children[1].FontFamily.Source);
             Assert.Equal(new Thickness(2, 3, 2, 2), doc.Children[1].BorderThickness);
+        }
+
+        [Fact]
+        public void TableWidthsUseAPointUnderAnyCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var doc = Import("<table><tr><td width='12.5'>x</td></tr></table>");
+                Assert.Equal(new C1TableLength(12.5), First<C1Table>(doc).Columns[0].Width);
+                Assert.Contains("<col width=\"12.5\"/>", doc.ContentRange.Html);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
