@@ -254,8 +254,8 @@ namespace C1.Silverlight.RichTextBox.Documents
         ///<exception cref="NotSupportedException">The System.Collections.Generic.ICollection`1 is read-only.</exception>
         public bool Remove(KeyValuePair<StyleProperty, object> item)
         {
-            // Removes by key only and ignores the value in the pair.
-            return _dictionary.Remove(item.Key);
+            // Removes the pair only when its value matches the stored one, compared as in Contains.
+            return Contains(item) && _dictionary.Remove(item.Key);
         }
 
         ///<summary>

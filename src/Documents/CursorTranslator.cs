@@ -24,6 +24,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                 case "sizewe":    return "w-resize";
                 case "stylus":    return "crosshair";
                 case "eraser":    return "no-drop";
+                case "wait":      return result;
                 // Null means no CSS equivalent; callers must handle it, for example by omitting
                 // the style.
                 default:          return null;
