@@ -346,8 +346,8 @@ namespace C1.Silverlight.RichTextBox
                 {
                     if (totalAvailableSize.Width == 0 || totalAvailableSize.Height == 0)
                         return new Size();
-                    p.AvailableSize = thisSize;
                     thisSize = totalAvailableSize;
+                    p.AvailableSize = thisSize;
                 }
                 totalAvailableSize = thisSize;
                 if (height < thisSize.Height)
