@@ -176,12 +176,12 @@ namespace C1.Silverlight.RichTextBox
         /// <summary>
         /// Maps a document-wide Y to the presenter holding it by subtracting each presenter's
         /// floored height. For example, with heights 500.7 and 500, Y = 620 lands in the second
-        /// presenter at 120.
+        /// presenter at 120. A Y below all presenters stays in the last one.
         /// </summary>
         internal Point GetRelativePointFromPoint(UIElement root, Point point)
         {
             int currentPresenter = 0;
-            while (point.Y >= Math.Floor(_presenters[currentPresenter].AvailableSize.Height))
+            while (currentPresenter < _presenters.Count - 1 && point.Y >= Math.Floor(_presenters[currentPresenter].AvailableSize.Height))
             {
                 point.Y -= Math.Floor(_presenters[currentPresenter].AvailableSize.Height);
                 currentPresenter++;

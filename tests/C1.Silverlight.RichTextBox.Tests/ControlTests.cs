@@ -374,6 +374,12 @@ public class ControlTests
         Assert.Equal(new[] { "line 6" }, PaintedLines(pages[2]));
         Assert.Single(Carets(pages[2]));
         Assert.Equal(new Point(200, 0), pages[1].TransformToVisual(pages[0]).Transform(new Point()));
+        // Return at the end brings the caret below the last page, then onto new pages.
+        Host.SendKey(Key.End);
+        for (int i = 0; i < 5; i++)
+            Host.SendKey(Key.Enter);
+        Assert.Equal(5, pages.Count);
+        Assert.Single(Carets(pages[4]));
     }
 
     [Fact]
