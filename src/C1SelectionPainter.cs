@@ -13,6 +13,7 @@ namespace C1.Silverlight.RichTextBox
 		public bool PaintCaret { get; set; }
 		public bool PaintSelection { get; set; }
 		public Brush Background { get; set; }
+		private Storyboard _caretBlink;
 
 		public C1SelectionPainter()
 		{
@@ -115,7 +116,7 @@ namespace C1.Silverlight.RichTextBox
 				context.PaintInline(line, 0, 0, C1PaintLayer.AboveText, caret);
 
 				// Blink cycle of 1 second: visible to 0.4, fades out by 0.5, hidden to 0.9, back
-				// on at 1, repeated forever.
+				// on at 1, repeated until the caret is painted again.
 				Storyboard anim = new Storyboard
 				{
 					Children =
@@ -136,6 +137,9 @@ namespace C1.Silverlight.RichTextBox
 				};
 				Storyboard.SetTarget(anim, caret);
 				Storyboard.SetTargetProperty(anim, new PropertyPath("Opacity"));
+				if (_caretBlink != null)
+					_caretBlink.Stop();
+				_caretBlink = anim;
 				anim.Begin();
 			}
 			else if (PaintSelection)

@@ -132,8 +132,11 @@ public class ControlTests
         Host.SendKey(Key.End);
         Host.SendKey(Key.Left);
         Assert.Equal(new[] { new Point(40, 0) }, Carets(rtb));
+        // Each move paints a new caret, and only the newest one blinks.
+        int blinking = System.Windows.Media.Animation.Storyboard.RunningCount;
         Host.SendKey(Key.Down);
         Assert.Equal(new[] { new Point(40, 30) }, Carets(rtb));
+        Assert.Equal(blinking, System.Windows.Media.Animation.Storyboard.RunningCount);
         Host.SendKey(Key.Home, ModifierKeys.Shift);
         Assert.Equal("ghijk", rtb.Selection.Text);
         Assert.Empty(Carets(rtb));
