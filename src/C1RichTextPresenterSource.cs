@@ -45,7 +45,7 @@ namespace C1.Silverlight.RichTextBox
             if (oldSize != AvailableSize)
             {
                 NeedsLayout = true;
-                if (!ViewManager.SinglePresenter)
+                if (ViewManager != null && !ViewManager.SinglePresenter)
                     return new Size();
             }
             _needsRepaint = true;
@@ -71,7 +71,7 @@ namespace C1.Silverlight.RichTextBox
         {
             // Painting with stale layout would place content wrongly, so all presenters are asked
             // to measure again and painting is skipped.
-            if (NeedsLayout)
+            if (NeedsLayout && ViewManager != null)
             {
                 foreach (var s in ViewManager.Presenters)
                 {
