@@ -14,11 +14,15 @@ namespace C1.Silverlight.RichTextBox
         {
             _painters.CollectionChanged += (s, e) =>
                 {
+                    // Removed or replaced painters are detached first (a Clear lists none), and
+                    // those still in are attached again below.
+                    if (e.OldItems != null)
+                        foreach (IRichTextPainter painter in e.OldItems)
+                            painter.PainterChanged -= OnPainterChanged;
                     foreach (IRichTextPainter painter in _painters)
                     {
                         // Unsubscribing before subscribing keeps each painter attached exactly
-                        // once, however often the collection changes. Painters that are removed
-                        // keep their handler.
+                        // once, however often the collection changes.
                         painter.PainterChanged -= OnPainterChanged;
                         painter.PainterChanged += OnPainterChanged;
                     }
