@@ -1,195 +1,157 @@
-namespace C1.Silverlight.RichTextBox.Documents
-{
-    using System.Collections.Generic;
-    using System.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using C1.Silverlight.RichTextBox.Documents;
+using System.Xml;
 
-    /// <summary>
-    /// Remaps a position recorded before an element's children at _index were replaced by a single
-    /// element, so the position lands on the replacement.
-    /// </summary>
-    internal sealed class ReplaceTransform : TextTransform
-    {
-        /// <summary>
-        /// Ids rather than references are stored, so the transform can be applied to positions that
-        /// name elements only by UniqueId.
-        /// </summary>
-        private int _elementId;
-        private int _index;
-        private List<int> _childrenIds;
+namespace C1.Silverlight.RichTextBox.Documents {
+  /// <summary>
+  /// A recorded edit that maps a position, given as element id and offset, from before the edit to
+  /// after it. insertBefore picks the side on which a position exactly at an insertion point ends
+  /// up.
+  /// </summary>
+  internal abstract class TextTransform {
+    public TextGeneration Next;
+    /// <remarks><c>true</c> once no further following transform can be merged into this one, otherwise <c>false</c>.</remarks>
+    protected bool Merged;
+    public abstract void Transform(ref int elementId, ref int offset, bool insertBefore);
+  }
 
-        public ReplaceTransform(C1TextElement el, int index, IEnumerable<C1TextElement> els)
-        {
-            _elementId = el.UniqueId;
-            _index = index;
-            // Captured eagerly with ToList so later changes to the source sequence do not alter
-            // which ids are remapped.
-            _childrenIds = els.Select(e => e.UniqueId).ToList();
-        }
+  internal sealed class InsertTransform : TextTransform {
+    int _elementId;
+    int _index;
+    int _count;
 
-        public override void Transform(ref int elementId, ref int offset, bool insertBefore)
-        {            
-            if (elementId == _elementId)
-            {
-                // Offsets _index and _index + 1 both collapse to one side of the replacement; for
-                // _index 3, insertBefore gives 4, otherwise 3. Other offsets are left as they are.
-                offset = (offset == _index || offset == _index + 1) ? insertBefore == true ? _index + 1 : _index : offset;
-            }
-            else
-            {
-                // A position inside any replaced child moves up to the parent at the replacement's
-                // edge; the original inner offset is lost.
-                foreach (int id in _childrenIds)
-                {
-                    if (id == elementId)
-                    {
-                        elementId = _elementId;
-                        offset = insertBefore == true ? _index + 1 : _index;
-                        return;
-                    }
-                }
-            }
-        }
+    public InsertTransform(C1TextElement el, int index, int count) {
+      this._elementId = el.UniqueId;
+      this._index = index;
+      this._count = count;
     }
 
-    /// <summary>
-    /// Remaps positions after an element was split at _index into itself and a new sibling placed
-    /// after it in the parent.
-    /// </summary>
-    internal sealed class SplitTransform : TextTransform
-    {
-        private int _elementId;
-        private int _parentId;
-        private int _newElementId;
-        private int _index;
-        private int _elementIndex;
-
-        public SplitTransform(C1TextElement el, C1TextElement newElement, C1TextElement parent, int index, int elementIndex)
-        {
-            _elementId = el.UniqueId;
-            _newElementId = newElement.UniqueId;
-            _parentId = parent.UniqueId;
-            _index = index;
-            _elementIndex = elementIndex;
+    public override void Transform(ref int elementId, ref int offset, bool insertBefore) {
+      // apply to the following
+      while (!Merged && Next.Transform != null) {
+        var next = Next.Transform as InsertTransform;
+        if (next != null && next._elementId == _elementId && next._index >= _index && next._index <= _index + _count) {
+          // merge with the next
+          _count += next._count;
+          Next = next.Next;
+        } else {
+          Merged = true;
         }
+      }
 
-        public override void Transform(ref int elementId, ref int offset, bool insertBefore)
-        {
-            if (elementId == _elementId)
-            {
-                // Offsets past the split, or exactly at it when insertBefore is set, move to the
-                // new element; for _index 5, offset 7 becomes offset 2 in the new element.
-                if (offset > _index || (offset == _index && insertBefore != false))
-                {
-                    elementId = _newElementId;
-                    offset = offset - _index;
-                }
-            }
-            else
-            {
-                // The new sibling takes one extra child slot in the parent, so parent offsets
-                // after _elementIndex shift by one.
-                if (elementId == _parentId && offset > _elementIndex)
-                {
-                    offset = offset + 1;
-                }
-            }
-        }
+      if (elementId == _elementId) {
+        // An offset equal to the index moves only when insertBefore is set. With index 5 and count
+        // 3, offset 5 becomes 8 or stays 5, and offset 7 becomes 10.
+        offset = insertBefore ? offset + (offset >= _index ? _count : 0) : offset + (offset > _index ? _count : 0);
+      }
+    }
+  }
+
+  internal sealed class RunRemoveTransform : TextTransform {
+    int _elementId;
+    int _index;
+    int _count;
+
+    public RunRemoveTransform(C1TextElement el, int index, int count) {
+      this._elementId = el.UniqueId;
+      this._index = index;
+      this._count = count;
     }
 
-    /// <summary>
-    /// Remaps positions after _count children starting at _index were wrapped in one new element.
-    /// </summary>
-    internal sealed class GroupTransform : TextTransform
-    {
-        private int _elementId;
-        private int _parentId;
-        private int _index;
-        private int _count;
+    public override void Transform(ref int elementId, ref int offset, bool insertBefore) {
+      if (elementId == _elementId) {
+        // Offsets inside the removed span collapse to its start, and offsets after it move back by
+        // count. With index 4 and count 3, 6 becomes 4, 9 becomes 6, and 2 stays 2.
+        offset -= Math.Max(Math.Min(offset - _index, _count), 0);
+      }
+    }
+  }
 
-        public GroupTransform(C1TextElement el, C1TextElement parent, int index, int count)
-        {
-            _elementId = el.UniqueId;
-            _parentId = parent.UniqueId;
-            _index = index;
-            _count = count;
-        }
+  internal sealed class RemoveTransform : TextTransform {
+    int _elementId;
+    int _index;
+    int _count;
+    List<int> _childrenIds;
 
-        public override void Transform(ref int elementId, ref int offset, bool insertBefore)
-        {
-            if (elementId != _elementId)
-            {
-                return;
-            }
-
-            int end = _index + _count;
-            // The inclusive edge depends on insertBefore: for _index 2 and _count 3, insertBefore
-            // accepts 2..4 and otherwise 3..5, so a caret at a boundary stays on its side of the
-            // group.
-            if ((insertBefore && offset >= _index && offset < end) || (!insertBefore && offset > _index && offset <= end))
-            {
-                elementId = _parentId;
-                offset = offset - _index;
-            }
-            else
-            {
-                // Positions after the group shrink by _count - 1 because the grouped children now
-                // take one slot; offset 6 becomes 4 with _count 3.
-                offset = (offset >= _index + _count) ? offset - _count + 1 : offset;
-            }
-        }
+    public RemoveTransform(C1TextElement el, int index, int count, IEnumerable<C1TextElement> removedEls) {
+      this._elementId = el.UniqueId;
+      this._index = index;
+      this._count = count;
+      // A position in a removed element, or anywhere inside it, moves to the removal point.
+      this._childrenIds = removedEls.SelectMany(Ids).ToList();
     }
 
-    /// <summary>
-    /// Remaps positions after a sibling's content was appended to an element whose old length was
-    /// _oldEnd.
-    /// </summary>
-    internal sealed class JoinTransform : TextTransform
-    {
-        private int _elementId;
-        private int _parentId;
-        private int _siblingId;
-        private int _oldEnd;
-        private int _elementIndex;
-
-        public JoinTransform(C1TextElement el, C1TextElement parent, C1TextElement sibling, int oldEnd, int elementIndex)
-        {
-            _elementId = el.UniqueId;
-            _parentId = parent.UniqueId;
-            _siblingId = sibling.UniqueId;
-            _oldEnd = oldEnd;
-            _elementIndex = elementIndex;
-        }
-
-        public override void Transform(ref int elementId, ref int offset, bool insertBefore)
-        {
-            if (elementId == _siblingId)
-            {
-                elementId = _elementId;
-                // Offsets in the joined sibling are shifted past the original content; offset 2
-                // with _oldEnd 5 becomes 7.
-                offset = offset + _oldEnd;
-            }
-            else
-            {
-                if (elementId == _parentId)
-                {
-                    // The slot just after the element was the removed sibling, so it maps to the
-                    // join point inside the element.
-                    if (offset == _elementIndex + 1)
-                    {
-                        elementId = _elementId;
-                        offset = _oldEnd;
-                    }
-                    else
-                    {
-                        if (offset > _elementIndex + 1)
-                        {
-                            // Later parent slots close up by one since the sibling is gone.
-                            offset = offset - 1;
-                        }
-                    }
-                }
-            }
-        }
+    static IEnumerable<int> Ids(C1TextElement el) {
+      return new[] { el.UniqueId }.Concat(el.SelectMany(Ids));
     }
+
+    public override void Transform(ref int elementId, ref int offset, bool insertBefore) {
+      if (elementId == _elementId) {
+        // changed element itself:
+        // 1. adjust offset
+        offset -= Math.Max(Math.Min(offset - _index, _count), 0);
+        return;
+      } 
+
+      // A position inside a removed child moves to the removal point in the parent and loses its
+      // own offset.
+      foreach (int childId in _childrenIds) {
+        // changed element's child:
+        // 2. replace with the changed element
+        if (childId == elementId) {
+          elementId = _elementId;
+          offset = _index;
+          return;
+        }
+      }
+    }
+  }
+
+  internal sealed class RunResetTransform : TextTransform {
+    int _elementId;
+    int _count;
+
+    public RunResetTransform(C1TextElement el, int count) {
+      this._elementId = el.UniqueId;
+      this._count = count;
+    }
+
+    public override void Transform(ref int elementId, ref int offset, bool insertBefore) {
+      if (elementId == _elementId) {
+        // The run's content is replaced, so any position in it goes to the end (count) or to the
+        // start.
+        offset = insertBefore ? _count : 0;
+      }
+    }
+  }
+
+  internal sealed class UngroupTransform : TextTransform {
+    int _elementId;
+    int _parentId;
+    int _index;
+    int _count;
+
+    public UngroupTransform(C1TextElement el, C1TextElement parent, int index, int count) {
+      this._elementId = el.UniqueId;
+      this._parentId = parent.UniqueId;
+      this._index = index;
+      this._count = count;
+    }
+
+    public override void Transform(ref int elementId, ref int offset, bool insertBefore) {
+      // The element is dissolved into its parent. Its positions move to the parent, shifted by its
+      // index. Parent offsets past the index grow by count - 1, because one slot becomes count
+      // children. With index 2 and count 4, offset 3 becomes 6.
+      if (elementId == _elementId) {
+        // 1. adjust element id
+        elementId = _parentId;
+        offset += _index;
+      } else if (elementId == _parentId) {
+        // 2. adjust offset for the input parent
+        offset = (offset > _index ? offset + _count - 1 : offset);
+      }
+    }
+  }
 }
