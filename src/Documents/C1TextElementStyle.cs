@@ -7,7 +7,7 @@ using System.Windows;
 
 namespace C1.Silverlight.RichTextBox.Documents
 {
-    // based on Silverlight 4 DictionaryTValue, extended with Encoding/Decoding support
+    // based on Silverlight 4 Dictionary<TKey, TValue>, extended with Encoding/Decoding support
     [SuppressMessage("Microsoft.Naming", "CA1710:IdentifiersShouldHaveCorrectSuffix")]
     public class C1TextElementStyle : IDictionary<StyleProperty, object>, IDictionary
     {

@@ -155,7 +155,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 
 		#endregion
 
-		#region Temp section
+		#region Implementation of IList
 
 		/// <summary>
 		/// A value that is not a T is ignored, yet Count - 1 is still returned.
