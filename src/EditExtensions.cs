@@ -459,9 +459,9 @@ namespace C1.Silverlight.RichTextBox
 
                 while (position.Offset < position.Element.Children.Count && position.Element.Children[position.Offset] is C1Inline)
                 {
-                    C1TextElement bElement = position.Element.Children[position.Offset];
+                    C1TextElement inline = position.Element.Children[position.Offset];
                     position.Element.Children.RemoveAt(position.Offset);
-                    block.Children.Add(bElement);
+                    block.Children.Add(inline);
                 }
                 position.Element.Children.Insert(position.Offset, block);
             }

@@ -34,13 +34,13 @@ namespace C1.Silverlight.RichTextBox.Documents
 			detach();
 			attach();
 
-			List<Action> destroy;
-			if (!_detachEvents.TryGetValue(source, out destroy))
+			List<Action> detachActions;
+			if (!_detachEvents.TryGetValue(source, out detachActions))
 			{
-				destroy = new List<Action>();
-				_detachEvents.Add(source, destroy);
+				detachActions = new List<Action>();
+				_detachEvents.Add(source, detachActions);
 			}
-			destroy.Add(detach);
+			detachActions.Add(detach);
 		}
 
 		public void CleanEvents(IEnumerable<C1TextElement> elements)

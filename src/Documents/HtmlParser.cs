@@ -180,25 +180,25 @@ namespace C1.Silverlight.RichTextBox.Documents {
         } else if (elementName == "ol" || elementName == "ul") {
           string typeValue = hr.Attributes["type"];
           if (typeValue != null) {
-            string listStyle = string.Format(CultureInfo.InvariantCulture, "list-style-type:{0}", typeValue);
-            var listyle = new HtmlStyle(listStyle);
-            mergedStyle.MergeWith(listyle);
+            string styleValue = string.Format(CultureInfo.InvariantCulture, "list-style-type:{0}", typeValue);
+            var listStyle = new HtmlStyle(styleValue);
+            mergedStyle.MergeWith(listStyle);
           }
         } else if (elementName == "body") {
           string bgColorValue = hr.Attributes["bgColor"];
           if (bgColorValue != null) {
-            string listStyle = string.Format(CultureInfo.InvariantCulture, "background-color:{0}", bgColorValue);
-            var listyle = new HtmlStyle(listStyle);
-            mergedStyle.MergeWith(listyle);
+            string styleValue = string.Format(CultureInfo.InvariantCulture, "background-color:{0}", bgColorValue);
+            var bodyStyle = new HtmlStyle(styleValue);
+            mergedStyle.MergeWith(bodyStyle);
           }
         } else {
           // Elements other than font, img, ol, ul and body map only align, e.g. align="center"
           // gives "text-align:center".
           string alignValue = hr.Attributes["align"];
           if (alignValue != null) {
-            string listStyle = string.Format(CultureInfo.InvariantCulture, "text-align:{0}", alignValue);
-            var listyle = new HtmlStyle(listStyle);
-            mergedStyle.MergeWith(listyle);
+            string styleValue = string.Format(CultureInfo.InvariantCulture, "text-align:{0}", alignValue);
+            var alignStyle = new HtmlStyle(styleValue);
+            mergedStyle.MergeWith(alignStyle);
           }
         }
       }

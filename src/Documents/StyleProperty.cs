@@ -64,11 +64,11 @@ namespace C1.Silverlight.RichTextBox.Documents
             this.FlowOnChange = flowOnChange;
         }
 
-        internal static StyleProperty Create<Type>(object defaultValue, Func<Type, uint> encode, Func<uint, Type> decode)
+        internal static StyleProperty Create<T>(object defaultValue, Func<T, uint> encode, Func<uint, T> decode)
         {
             // Adapts typed codecs to object form; the coded value must be a uint when it is
             // decoded.
-            return new StyleProperty(defaultValue, o => encode((Type)o), o => decode((uint)o));
+            return new StyleProperty(defaultValue, o => encode((T)o), o => decode((uint)o));
         }
     }
 }

@@ -102,14 +102,14 @@ namespace C1.Silverlight.RichTextBox.Documents
     internal sealed class GroupTransform : TextTransform
     {
         private int _elementId;
-        private int _parentId;
+        private int _groupId;
         private int _index;
         private int _count;
 
-        public GroupTransform(C1TextElement el, C1TextElement parent, int index, int count)
+        public GroupTransform(C1TextElement el, C1TextElement group, int index, int count)
         {
             _elementId = el.UniqueId;
-            _parentId = parent.UniqueId;
+            _groupId = group.UniqueId;
             _index = index;
             _count = count;
         }
@@ -127,7 +127,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             // group.
             if ((insertBefore && offset >= _index && offset < end) || (!insertBefore && offset > _index && offset <= end))
             {
-                elementId = _parentId;
+                elementId = _groupId;
                 offset = offset - _index;
             }
             else
