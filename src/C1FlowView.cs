@@ -494,13 +494,13 @@ namespace C1.Silverlight.RichTextBox
 
                 for (int i = 0; i < stacks.Count; i++)
                 {
-                    Stack<FragmentRange> element = stacks[i];
+                    Stack<FragmentRange> ranges = stacks[i];
                     // Stack order pops inner elements before outer elements that begin at the same
                     // fragment.
-                    while (element.Count > 0)
+                    while (ranges.Count > 0)
                     {
-                        FragmentRange curContext = element.Pop();
-                        ViewManager.GetView(curContext.Element).PaintInline(context, line, i, curContext.End);
+                        FragmentRange range = ranges.Pop();
+                        ViewManager.GetView(range.Element).PaintInline(context, line, i, range.End);
                     }
                 }
                 line.CleanPaint();

@@ -82,7 +82,7 @@ namespace C1.Silverlight.RichTextBox
 
                 // Width left on the line for this fragment, computed once per fragment rather than
                 // once per character.
-                double contextWidth = line.AvailableWidth - line.TotalWidth;
+                double remainingWidth = line.AvailableWidth - line.TotalWidth;
 
                 C1LineFragment fragment = new C1LineFragment(this)
                                     {
@@ -156,7 +156,7 @@ namespace C1.Silverlight.RichTextBox
                     fragment.Width += TextHelper.Measure(c, fontPack, fontSize);
                     // The character that overflows stays in the fragment, so every fragment holds
                     // at least one character even when the width is very small.
-                    if (fragment.Width > contextWidth)
+                    if (fragment.Width > remainingWidth)
                     {
                         offset++;
                         break;
@@ -239,7 +239,7 @@ namespace C1.Silverlight.RichTextBox
                     else
                     {
                         // otherwise create new staged text element for current fragment.
-                        PaintDefferedText(context, line);
+                        PaintDeferredText(context, line);
                         line.DeferredText.Add(new List<C1LineFragment> {fragment});
                     }
                 }
@@ -250,7 +250,7 @@ namespace C1.Silverlight.RichTextBox
             {
                 // Staging can reach across consecutive runs; it is flushed only where the runs
                 // stop, so it never waits on a fragment that is not text.
-                PaintDefferedText(context, line);
+                PaintDeferredText(context, line);
             }
         }
         /// <summary>
@@ -258,7 +258,7 @@ namespace C1.Silverlight.RichTextBox
         /// </summary>
         /// <param name="context"></param>
         /// <param name="line"></param>
-        private static void PaintDefferedText(C1PaintingContext context, C1Line line)
+        private static void PaintDeferredText(C1PaintingContext context, C1Line line)
         {
             if (line.DeferredText.Count == 0)
             {
@@ -279,26 +279,26 @@ namespace C1.Silverlight.RichTextBox
             // create separate run for each fragmen
             foreach (List<C1LineFragment> fragmentRun in line.DeferredText)
             {
-                var d = fragmentRun.First();
-                if (!d.FixedWidth)
+                var fragment = fragmentRun.First();
+                if (!fragment.FixedWidth)
                 {
                     textBlock.Inlines.Add(new System.Windows.Documents.Run
                     {
-                        FontSize = d.FontSize,
-                        FontWeight = d.FontWeight,
-                        FontFamily = d.FontFamily,
-                        FontStyle = d.FontStyle,
-                        Foreground = d.Foreground,
+                        FontSize = fragment.FontSize,
+                        FontWeight = fragment.FontWeight,
+                        FontFamily = fragment.FontFamily,
+                        FontStyle = fragment.FontStyle,
+                        Foreground = fragment.Foreground,
                         Text = fragmentRun.Aggregate(new StringBuilder(), (sb, f) => sb.Append(f.Text)).ToString()
                     });
                 }
                 else
                 {
                     // Tabs and line breaks become one space scaled by font size, so the space
-                    // comes out d.Width wide and stays in line with the measured layout.
+                    // comes out fragment.Width wide and stays in line with the measured layout.
                     textBlock.Inlines.Add(new System.Windows.Documents.Run
                                               {
-                                                  FontSize = d.Width * whitespaceRatio,
+                                                  FontSize = fragment.Width * whitespaceRatio,
                                                   Text = " "
                                               });
                 }
@@ -379,7 +379,7 @@ namespace C1.Silverlight.RichTextBox
                 // line must be pushed to center of a pixel or will be rendered with antialiasing
                 top = Math.Round(top - 0.5) + 0.5;
 
-                Line line1 = new Line
+                Line decorationLine = new Line
                 {
                     Stroke = fragment.Foreground,
                     StrokeThickness = Math.Ceiling(calcLength(decoration.Thickness, decoration.ThicknessUnit)),
@@ -390,9 +390,9 @@ namespace C1.Silverlight.RichTextBox
                 };
                 if (decoration.Style != null)
                 {
-                    line1.ApplyStyle(decoration.Style);
+                    decorationLine.ApplyStyle(decoration.Style);
                 }
-                context.PaintInline(line, 0, 0, C1PaintLayer.Text, line1);
+                context.PaintInline(line, 0, 0, C1PaintLayer.Text, decorationLine);
             }
         }
     }

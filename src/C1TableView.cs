@@ -165,11 +165,11 @@ namespace C1.Silverlight.RichTextBox
             var cell = CellGrid[row, column];
             if (cell != null)
             {
-                var com = ViewManager.GetView(cell).GetPositionInNextLine(dir, position, xCoord);
+                var result = ViewManager.GetView(cell).GetPositionInNextLine(dir, position, xCoord);
                 // An unchanged position means the caret is already on the cell's first or last
                 // line.
-                if (position != com)
-                    return com;
+                if (position != result)
+                    return result;
 
                 // Steps past rows still covered by the same cell, so a row-spanning cell is left
                 // in one move.
@@ -426,12 +426,12 @@ namespace C1.Silverlight.RichTextBox
                     //  count % percent
                     for (int i = 0; i < c; i++)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsPercent)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsPercent)
                         {
                             // A percent column gets its share of the full width, never below its
                             // minimum. For example, 20% of 500 is 100.
-                            var calcW = Math.Max(columns[i].EffMinWidth, width * cellsStyle.Value / 100);
+                            var calcW = Math.Max(columns[i].EffMinWidth, width * colWidth.Value / 100);
 
                             total += columns[i].CalcWidth - calcW;
                             columns[i].CalcWidth = calcW;
@@ -469,12 +469,12 @@ namespace C1.Silverlight.RichTextBox
                 //  give extra space to cells that don't fill width
                 for (int i = 0; i < c; i++)
                 {
-                    var cellsStyle = columns[i].EffWidth;
+                    var colWidth = columns[i].EffWidth;
                     // Absolute columns are raised to their declared value if space remains.
-                    if (cellsStyle.IsAbsolute && cellsStyle.Value > columns[i].CalcWidth)
+                    if (colWidth.IsAbsolute && colWidth.Value > columns[i].CalcWidth)
                     {
-                        total += columns[i].CalcWidth - cellsStyle.Value;
-                        columns[i].CalcWidth = cellsStyle.Value;
+                        total += columns[i].CalcWidth - colWidth.Value;
+                        columns[i].CalcWidth = colWidth.Value;
                     }
                 }
             }
@@ -488,8 +488,8 @@ namespace C1.Silverlight.RichTextBox
 
                 for (int i = 0; i < c; i++)
                 {
-                    var cellsStyle = columns[i].EffWidth;
-                    if (cellsStyle.IsAuto && maxAuto > 0 && !columns[i].EmptyCellsOnly)
+                    var colWidth = columns[i].EffWidth;
+                    if (colWidth.IsAuto && maxAuto > 0 && !columns[i].EmptyCellsOnly)
                     {
                         // The share is proportional to the column's preferred width among the auto
                         // columns not yet served. For example, a pool of 300 with maxima 100 and
@@ -507,8 +507,8 @@ namespace C1.Silverlight.RichTextBox
             {
                 for (int i = 0; i < c; i++)
                 {
-                    var cellsStyle = columns[i].EffWidth;
-                    if (cellsStyle.IsAbsolute)
+                    var colWidth = columns[i].EffWidth;
+                    if (colWidth.IsAbsolute)
                     {
                         // Leftover space goes to absolute columns in proportion to their maxima.
                         // Note that the share is added to the current width, not assigned.
@@ -526,12 +526,12 @@ namespace C1.Silverlight.RichTextBox
             {
                 for (int i = 0; i < c; i++)
                 {
-                    var cellsStyle = columns[i].EffWidth;
-                    if (cellsStyle.IsPercent)
+                    var colWidth = columns[i].EffWidth;
+                    if (colWidth.IsPercent)
                     {
-                        var calcW = total * cellsStyle.Value / (percent);
+                        var calcW = total * colWidth.Value / (percent);
                         total -= calcW;
-                        percent -= cellsStyle.Value;
+                        percent -= colWidth.Value;
 
                         columns[i].CalcWidth += calcW;
 
@@ -571,8 +571,8 @@ namespace C1.Silverlight.RichTextBox
                     var totalAutoLarge = 0d;
                     for (int i = c - 1; i >= 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsAuto)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsAuto)
                         {
                             totalAutoLarge += (columns[i].CalcWidth - columns[i].EffMinWidth);
                         }
@@ -580,8 +580,8 @@ namespace C1.Silverlight.RichTextBox
 
                     for (int i = c - 1; i >= 0 && totalAutoLarge > 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsAuto)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsAuto)
                         {
                             var autoLarge = columns[i].CalcWidth - columns[i].EffMinWidth;
                             // `total` is negative here, so calcW shrinks the column. The overflow
@@ -604,8 +604,8 @@ namespace C1.Silverlight.RichTextBox
                     var totalPixelLarge = 0d;
                     for (int i = c - 1; i >= 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsAbsolute)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsAbsolute)
                         {
                             totalPixelLarge += (columns[i].CalcWidth - columns[i].EffMinWidth);
                         }
@@ -613,8 +613,8 @@ namespace C1.Silverlight.RichTextBox
 
                     for (int i = c - 1; i >= 0 && totalPixelLarge > 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsAbsolute)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsAbsolute)
                         {
                             var pixelLarge = columns[i].CalcWidth - columns[i].EffMinWidth;
                             var calcW = total * pixelLarge / totalPixelLarge;
@@ -634,8 +634,8 @@ namespace C1.Silverlight.RichTextBox
                     var totalPercentLarge = 0d;
                     for (int i = c - 1; i >= 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsPercent)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsPercent)
                         {
                             totalPercentLarge += (columns[i].CalcWidth - columns[i].EffMinWidth);
                         }
@@ -643,8 +643,8 @@ namespace C1.Silverlight.RichTextBox
 
                     for (int i = c - 1; i >= 0 && totalPercentLarge > 0; i--)
                     {
-                        var cellsStyle = columns[i].EffWidth;
-                        if (cellsStyle.IsPercent)
+                        var colWidth = columns[i].EffWidth;
+                        if (colWidth.IsPercent)
                         {
                             var percentLarge = columns[i].CalcWidth - columns[i].EffMinWidth;
                             var calcW = total * percentLarge / totalPercentLarge;

@@ -241,9 +241,9 @@ namespace C1.Silverlight.RichTextBox
             // returned by the first invalidated child, or this element's top if none run.
             for (int i = startIndex; i < _children.Count && _children[i].Element.ContentStart < range.End; i++)
             {
-                var result2 = _children[i].InvalidateLayout(range);
+                var childTop = _children[i].InvalidateLayout(range);
                 if (i == startIndex)
-                    result = result2;
+                    result = childTop;
             }
             return result;
         }

@@ -19,12 +19,12 @@ namespace C1.Silverlight.RichTextBox {
 			foreach (var rowGroup in GroupSequences<C1TableRowGroup>(el.Children)) {
 				int groupStart = row;
 
-				foreach (var rowT in GroupSequences<C1TableRow>(rowGroup.Value)) {
+				foreach (var rowEntry in GroupSequences<C1TableRow>(rowGroup.Value)) {
 					int col = 0;
 
-					foreach (var cell in rowT.Value) {
-						var cell2 = cell as C1TableCell;
-						if (cell2 != null) {
+					foreach (var cell in rowEntry.Value) {
+						var tableCell = cell as C1TableCell;
+						if (tableCell != null) {
 							// Skip columns already taken by a row-spanning cell from a row above.
 							while (this[row, col] != null)
 								col++;
@@ -32,25 +32,25 @@ namespace C1.Silverlight.RichTextBox {
 							int i;
 							// A span stops early at the first occupied column, so i is the actual
 							// width placed, which may be less than ColumnSpan.
-							for (i = 0; i < cell2.ColumnSpan && this[row, col + i] == null; i++)
-								for (int j = 0; j < cell2.RowSpan; j++)
-									this[row + j, col + i] = cell2;
+							for (i = 0; i < tableCell.ColumnSpan && this[row, col + i] == null; i++)
+								for (int j = 0; j < tableCell.RowSpan; j++)
+									this[row + j, col + i] = tableCell;
 
 							// Only cells that really cover more than one column are kept, ordered
 							// later by ColumnSpan so narrower spans come first.
 							if (i > 1)
-								_colSpanCells.Add(cell2);
+								_colSpanCells.Add(tableCell);
 
 							// Borders are collapsed innermost first; each later call for row,
 							// group and table only replaces a side when it compares greater.
-							CollapseBorders(row, col, cell2.RowSpan, i, cell);
+							CollapseBorders(row, col, tableCell.RowSpan, i, cell);
 
 							col += i;
 						}
 					}
 
 					// The row is treated as a one-row cell as wide as the columns filled so far.
-					CollapseBorders(row, 0, 1, col, rowT.Key);
+					CollapseBorders(row, 0, 1, col, rowEntry.Key);
 					row++;
 				}
 
@@ -150,17 +150,17 @@ namespace C1.Silverlight.RichTextBox {
 			// Collapsed mode takes half of the winning shared border. Otherwise spacing is full at
 			// the table edge (null neighbour) and halved between cells, e.g. 4 px spacing gives 2
 			// px per side between two cells.
-			Func<int, int, int, int, double> spa = (r, c, dr, dc) => collapse ? GetBorder(r, c, r + dr, c + dc).Thickness / 2 : (dr == 0 ? spacing.Width : spacing.Height) * (this[r + dr, c + dc] == null ? 1 : 0.5);
+			Func<int, int, int, int, double> sideSpacing = (r, c, dr, dc) => collapse ? GetBorder(r, c, r + dr, c + dc).Thickness / 2 : (dr == 0 ? spacing.Width : spacing.Height) * (this[r + dr, c + dc] == null ? 1 : 0.5);
 
 			Thickness ret = new Thickness();
 			for(int i = rowStart; i <= rowEnd; i++) {
-				ret.Left = Math.Max(ret.Left, spa(i, colStart, 0, -1));
-				ret.Right = Math.Max(ret.Right, spa(i, colEnd, 0, 1));
+				ret.Left = Math.Max(ret.Left, sideSpacing(i, colStart, 0, -1));
+				ret.Right = Math.Max(ret.Right, sideSpacing(i, colEnd, 0, 1));
 			}
 
 			for(int j = colStart; j <= colEnd; j++) {
-				ret.Top = Math.Max(ret.Top, spa(rowStart, j, -1, 0));
-				ret.Bottom = Math.Max(ret.Bottom, spa(rowEnd, j, 1, 0));
+				ret.Top = Math.Max(ret.Top, sideSpacing(rowStart, j, -1, 0));
+				ret.Bottom = Math.Max(ret.Bottom, sideSpacing(rowEnd, j, 1, 0));
 			}
 
 			return ret;
@@ -204,11 +204,11 @@ namespace C1.Silverlight.RichTextBox {
 			while (_grid.Count <= row)
 				_grid.Add(new List<object>());
 
-			List<object> cellRowe = _grid[row];
-			while (cellRowe.Count <= col)
-				cellRowe.Add(null);
+			List<object> rowList = _grid[row];
+			while (rowList.Count <= col)
+				rowList.Add(null);
 
-			cellRowe[col] = value;
+			rowList[col] = value;
 		}
 
 		object RawGet(int row, int col) {
