@@ -336,7 +336,7 @@ namespace C1.Silverlight.RichTextBox
         /// </summary>
         internal Size GetAvailableSize(double height)
         {
-            Size totalAvailableSize = new Size();
+            Size lastSize = new Size();
             foreach (C1RichTextPresenterSource p in _presenters)
             {
                 Size thisSize = p.AvailableSize;
@@ -344,12 +344,12 @@ namespace C1.Silverlight.RichTextBox
 
                 if (thisSize.Width == 0 || thisSize.Height == 0)
                 {
-                    if (totalAvailableSize.Width == 0 || totalAvailableSize.Height == 0)
+                    if (lastSize.Width == 0 || lastSize.Height == 0)
                         return new Size();
-                    thisSize = totalAvailableSize;
+                    thisSize = lastSize;
                     p.AvailableSize = thisSize;
                 }
-                totalAvailableSize = thisSize;
+                lastSize = thisSize;
                 if (height < thisSize.Height)
                     return new Size(thisSize.Width, thisSize.Height - height);
                 height -= thisSize.Height;
@@ -357,8 +357,8 @@ namespace C1.Silverlight.RichTextBox
             // Subtracting until the value is negative makes -height the room left on the last
             // assumed page.
             while (height >= 0)
-                height -= totalAvailableSize.Height;
-            return new Size(totalAvailableSize.Width, -height);
+                height -= lastSize.Height;
+            return new Size(lastSize.Width, -height);
         }
 
         internal Size PresenterMeasure(C1RichTextPresenterSource presenter, bool needsLayout)

@@ -9,16 +9,16 @@ namespace C1.Silverlight.RichTextBox
 	/// Keeps a sorted list of non-overlapping ranges, merging ranges on add and splitting them on
 	/// remove.
 	/// </summary>
-	class RangeList<T, T2> : IEnumerable<T> where T2 : IComparable<T2>
+	class RangeList<T, TPosition> : IEnumerable<T> where TPosition : IComparable<TPosition>
 	{
-		private Func<T, T2> _start;
-		private Func<T, T2> _end;
-		private Func<T2, T2, T> _create;
+		private Func<T, TPosition> _start;
+		private Func<T, TPosition> _end;
+		private Func<TPosition, TPosition, T> _create;
 		private List<T> _ranges = new List<T>();
 		
 		public RangeList(
-			Func<T2, T2, T> create,
-			Func<T, T2> start, Func<T, T2> end)
+			Func<TPosition, TPosition, T> create,
+			Func<T, TPosition> start, Func<T, TPosition> end)
 		{
 			this._start = start;
 			this._end = end;
@@ -171,7 +171,7 @@ namespace C1.Silverlight.RichTextBox
 			_ranges.Clear();
 		}
 		
-		private int Find(T2 pos)
+		private int Find(TPosition pos)
 		{
 			return Algorithms.FindValue(_ranges, _start, _end, pos);
 		}

@@ -24,7 +24,7 @@ namespace C1.Silverlight.RichTextBox {
 		static object _owner = null;
 		static object _lastEnterSource = null;
 		static bool _shouldOpenAgain = true;
-		static DateTime _lastToolTipOpenedTime = DateTime.MinValue;
+		static DateTime _lastToolTipClosedTime = DateTime.MinValue;
 
 		public static void CloseToolTip(EventArgs e) {
 			if (_openTimer != null) {
@@ -56,7 +56,7 @@ namespace C1.Silverlight.RichTextBox {
 				_lastEnterSource = element;
 				// Within 100 ms of the last close, moving to another element opens its tooltip at
 				// once instead of waiting 400 ms.
-				if (DateTime.Now - _lastToolTipOpenedTime <= TimeSpan.FromMilliseconds(_betweenShowDelay))
+				if (DateTime.Now - _lastToolTipClosedTime <= TimeSpan.FromMilliseconds(_betweenShowDelay))
 					OpenAutomaticToolTip(content);
 				else {
 					if (_openTimer != null)
@@ -109,7 +109,7 @@ namespace C1.Silverlight.RichTextBox {
 			_currentToolTip = null;
 			_owner = null;
 			_lastEnterSource = null;
-			_lastToolTipOpenedTime = DateTime.Now;
+			_lastToolTipClosedTime = DateTime.Now;
 			// Blocks reopening until the next mouse leave.
 			_shouldOpenAgain = false; 
 		}
