@@ -74,10 +74,9 @@ namespace C1.Silverlight.RichTextBox
 
 				foreach (C1TextElementView child in Children)
 				{
-					C1TextElementView el = child;
 					// The origin is handed over as a deferred value; the captured local is fixed
 					// before the children lay out.
-					el.DeferredRelativeOrigin = () => relativeOrigin;
+					child.DeferredRelativeOrigin = () => relativeOrigin;
 					child.Layout(context);
 					desired = new Size(
 						Math.Max(desired.Width, child.DesiredSize.Width),
@@ -93,8 +92,7 @@ namespace C1.Silverlight.RichTextBox
 				Point relativeOrigin = new Point();
 				foreach (C1TextElementView child in Children)
 				{
-					C1TextElementView el = child;
-					el.DeferredRelativeOrigin = () => relativeOrigin;
+					child.DeferredRelativeOrigin = () => relativeOrigin;
 					child.Layout(context);
 					desired = new Size(
 						Math.Max(desired.Width, child.DesiredSize.Width),

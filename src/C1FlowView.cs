@@ -152,7 +152,7 @@ namespace C1.Silverlight.RichTextBox
             {
                 // A position inside a non-run element is treated as the start of the fragment that
                 // holds it.
-                if ((object)fragment.Element != position.Element)
+                if (fragment.Element != position.Element)
                 {
                     position = fragment.Start;
                 }
@@ -300,7 +300,7 @@ namespace C1.Silverlight.RichTextBox
                     presenterAvailableSize = GetAvailableSize(actualTop + Origin.Y);
                 }
                 maxWidth = Math.Max(maxWidth, line.Width);
-                if ((object)position.Element == Element)
+                if (position.Element == Element)
                 {
                     position.GetPositionAtOffset(1);
                 }
@@ -334,7 +334,7 @@ namespace C1.Silverlight.RichTextBox
             }
             while (position != null && position < Element.ContentEnd)
             {
-                if ((object)position.Element != Element)
+                if (position.Element != Element)
                 {
                     C1TextElementView elementView = FindChildView(position.Element);
                     position = elementView.LayoutInline(line, position, context);

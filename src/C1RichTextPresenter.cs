@@ -203,7 +203,7 @@ namespace C1.Silverlight.RichTextBox
                 }
                 // Layout clipping applied by the parent panel is not in Clip, so it is intersected
                 // separately.
-                Geometry layoutClip = LayoutInformation.GetLayoutClip(current as FrameworkElement);
+                Geometry layoutClip = LayoutInformation.GetLayoutClip(current);
                 if (layoutClip != null)
                 {
                     intersect(layoutClip.Bounds);

@@ -850,13 +850,13 @@ namespace C1.Silverlight.RichTextBox
                             // Splits the remaining percent over non-percent columns by their
                             // maximum width. Integer truncation can leave a column at 0, and such
                             // a column becomes Auto.
-                            int width = (int)(((double)remainingW * columns[i].EffMaxWidth) / tmpMaxW);
+                            int width = (int)((remainingW * columns[i].EffMaxWidth) / tmpMaxW);
                             tmpMaxW -= columns[i].EffMaxWidth;
                             remainingW -= width;
 
                             if (width > 0)
                             {
-                                columns[i].EffWidth = new C1TableLength((double)width, C1TableUnitType.Percent);
+                                columns[i].EffWidth = new C1TableLength(width, C1TableUnitType.Percent);
                             }
                             else
                             {

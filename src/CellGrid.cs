@@ -121,7 +121,7 @@ namespace C1.Silverlight.RichTextBox {
 		public bool Find(C1TableCell cell, out int cellRow, out int cellCol) {
 			for (int row = 0; row < RowCount; row++)
 				for (int col = 0; col < ColumnCount; col++)
-					if ((object)this[row, col] == (object)cell) {
+					if (this[row, col] == cell) {
 						cellRow = row;
 						cellCol = col;
 						return true;
@@ -138,13 +138,13 @@ namespace C1.Silverlight.RichTextBox {
 
 			// Walk outward while the neighbour is the same cell to find the full extent of a
 			// merged cell.
-			for(; (object)cell == (object)this[rowStart - 1, col]; rowStart--)
+			for(; cell == this[rowStart - 1, col]; rowStart--)
 				;
-			for(; (object)cell == (object)this[rowEnd + 1, col]; rowEnd++)
+			for(; cell == this[rowEnd + 1, col]; rowEnd++)
 				;
-			for(; (object)cell == (object)this[row, colStart - 1]; colStart--)
+			for(; cell == this[row, colStart - 1]; colStart--)
 				;
-			for(; (object)cell == (object)this[row, colEnd + 1]; colEnd++)
+			for(; cell == this[row, colEnd + 1]; colEnd++)
 				;
 
 			// Collapsed mode takes half of the winning shared border. Otherwise spacing is full at
@@ -169,7 +169,7 @@ namespace C1.Silverlight.RichTextBox {
 		public BorderSide GetBorder(int row1, int col1, int row2, int col2) {
 			C1TableCell cell = this[row1, col1];
 			// Both positions inside one merged cell have no border between them.
-			if (cell != null && (object)cell == (object)this[row2, col2])
+			if (cell != null && cell == this[row2, col2])
 				return null;
 
 			int r, c;

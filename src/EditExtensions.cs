@@ -15,7 +15,6 @@ namespace C1.Silverlight.RichTextBox
         /// <returns></returns>
         public static C1TextPointer Delete(this C1TextRange range)
         {
-            C1Document root = range.Start.Element.Root as C1Document;
             // The style is copied before anything is removed, so a run created later in an emptied
             // block keeps the formatting that was at the start of the range.
             C1TextElementStyle style = new C1TextElementStyle(range.Start.ClosestCaret.Element.Style);

@@ -127,7 +127,7 @@ namespace C1.Silverlight.RichTextBox
 
             UnpackFont(fontpack, out family, out weight, out style);
             
-            var block = new TextBlock
+            return new TextBlock
                 {
                     FontFamily = DecodeFamily(family),
                     FontWeight = DecodeWeight(weight),
@@ -138,8 +138,6 @@ namespace C1.Silverlight.RichTextBox
                     LineStackingStrategy = LineStackingStrategy.BlockLineHeight,
                     LineHeight = fontsize
                 };
-
-            return block;
         }
 
         internal static double Measure(C1Run run, C1LineFragment fragment, int start, int end)

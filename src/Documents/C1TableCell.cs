@@ -36,11 +36,11 @@ namespace C1.Silverlight.RichTextBox.Documents {
     // TableCell specified
     //---------------------------------------------------------
     public int ColumnSpan {
-      get { return (int)this.GetValue<int>(ColumnSpanProperty); }
+      get { return this.GetValue<int>(ColumnSpanProperty); }
       set { this.SetValue<int>(ColumnSpanProperty, value); }
     }
     public int RowSpan {
-      get { return (int)this.GetValue<int>(RowSpanProperty); }
+      get { return this.GetValue<int>(RowSpanProperty); }
       set { this.SetValue<int>(RowSpanProperty, value); }
     }
     /// <summary>

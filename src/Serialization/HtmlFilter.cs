@@ -201,7 +201,7 @@ namespace C1.Silverlight.RichTextBox.Serialization
                     e = href == null ? new C1Span() : new C1Hyperlink { NavigateUri = new Uri(href, UriKind.RelativeOrAbsolute) };
                     break;
                 default:
-                    e = node.IsDiv ? (C1TextElement)new C1Section() : new C1Span();
+                    e = node.IsDiv ? new C1Section() : new C1Span();
                     break;
             }
 

@@ -23,8 +23,7 @@ namespace System.Windows.Input
             {
                 return _position;
             }
-            UIElement root;
-            Point offset = relativeTo.GetRootOffset(out root);
+            Point offset = relativeTo.GetRootOffset(out _);
             return new Point(_position.X - offset.X, _position.Y - offset.Y);
         }
     }
