@@ -110,22 +110,22 @@ namespace C1.Silverlight.RichTextBox.Tests
         public void FormattingSetsCharactersOrBlocksAndMixedValuesReadAsUnknown()
         {
             var doc = Doc(Para("Hello world"), Para("Second"));
-            var red = new SolidColorBrush(Colors.Blue);
+            var blue = new SolidColorBrush(Colors.Blue);
             var family = new FontFamily("Arial");
             var chars = new C1TextRange(doc, 0, 5);
             chars.FontWeight = FontWeights.Bold;
             chars.FontStyle = FontStyles.Italic;
             chars.FontSize = 20;
             chars.FontFamily = family;
-            chars.Foreground = red;
-            chars.InlineBackground = red;
+            chars.Foreground = blue;
+            chars.InlineBackground = blue;
             chars.TextDecorations = C1TextDecorations.Underline;
             chars.InlineAlignment = C1VerticalAlignment.Super;
             var runs = doc.Children[0].Children.Cast<C1Run>().ToList();
             Assert.Equal(new[] { "Hello", " world" }, runs.Select(r => r.Text));
             Assert.Equal(FontWeights.Bold, runs[0].FontWeight);
             Assert.Equal(FontWeights.Normal, runs[1].FontWeight);
-            Assert.Equal(new object[] { FontStyles.Italic, 20.0, family, red, red, C1TextDecorations.Underline, C1VerticalAlignment.Super },
+            Assert.Equal(new object[] { FontStyles.Italic, 20.0, family, blue, blue, C1TextDecorations.Underline, C1VerticalAlignment.Super },
                 new object[] { chars.FontStyle, chars.FontSize, chars.FontFamily, chars.Foreground, chars.InlineBackground, chars.TextDecorations, chars.InlineAlignment });
             Assert.Equal(FontWeights.Bold, new C1TextRange(doc, 1, 2).FontWeight);
 
@@ -134,12 +134,12 @@ namespace C1.Silverlight.RichTextBox.Tests
             first.Margin = new Thickness(1, 2, 3, 10);
             first.Padding = new Thickness(5);
             first.BorderThickness = new Thickness(1);
-            first.BorderBrush = red;
-            first.BlockBackground = red;
+            first.BorderBrush = blue;
+            first.BlockBackground = blue;
             var p = (C1Paragraph)doc.Children[0];
-            Assert.Equal(new object[] { C1TextAlignment.Center, new Thickness(1, 2, 3, 10), new Thickness(5), new Thickness(1), red, red },
+            Assert.Equal(new object[] { C1TextAlignment.Center, new Thickness(1, 2, 3, 10), new Thickness(5), new Thickness(1), blue, blue },
                 new object[] { p.TextAlignment, p.Margin, p.Padding, p.BorderThickness, p.BorderBrush, p.Background });
-            Assert.Same(red, runs[0].Background);
+            Assert.Same(blue, runs[0].Background);
             Assert.Null(((C1Block)doc.Children[1]).Background);
 
             var both = new C1TextRange(doc, 3, 10);
