@@ -85,7 +85,7 @@ namespace C1.Silverlight.RichTextBox
         {
             // Deferred so the check runs after the selection has settled, and a word from a
             // replaced document is dropped by the root comparison.
-            _rtb.Dispatcher.BeginInvoke((Action)(() => {
+            _rtb.Dispatcher.BeginInvoke(() => {
                 if (_editWord != null && _editWord.Start.Element.Root != _rtb.Document.Root)
                     _editWord = null;
                 // The word being typed is checked only once the caret leaves it or text gets
@@ -95,7 +95,7 @@ namespace C1.Silverlight.RichTextBox
                     SpellCheck(_editWord, null);
                     _editWord = null;
                 }
-            }));
+            });
         }
 
         private void OnTextChanged(object sender, C1TextChangedEventArgs e)
